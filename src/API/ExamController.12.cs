@@ -1,0 +1,22 @@
+using System.Net.Http;
+using System.Web.Http;
+using System.Web.Security;
+using AppBox;
+using JaltaNex.BLL;
+using AppBox.Web.Common;
+using AppBox.Web.Security.Core;
+using AppBox.Web.Security.Expression;
+using JaltaNex.Model;
+using JaltaNex.Common;
+using Newtonsoft.Json;
+using NPOI.HSSF.UserModel;
+using NPOI.HSSF.Util;
+using Newtonsoft.Json.Linq;
+using System.Web;
+
+namespace JaltaNex.Web.Controllers.API
+{
+    public partial class ExamController : CustomApiController
+    {
+    }
+}

@@ -1,0 +1,79 @@
+using JaltaNex.Common;
+using JaltaNex.Common.Enums;
+using JaltaNex.Model;
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Web;
+using System.Web.Mvc;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace JaltaNex.Web.Controllers.Admin.System
+{
+    public class SysLogController : Controller
+    {
+        // GET: SysLog
+        public ActionResult List()
+        {
+            return View();
+        }
+        public JsonResult GetSysLog()
+        {
+
+            List<sys_log> list = new BLL.sys_log().GetModelList("");
+
+            foreach (sys_log item in list)
+            {
+                item.action_type = ((ActionEnum)Enum.Parse(typeof(ActionEnum), item.action_type)).Description();
+            }
+            return Json(list, JsonRequestBehavior.AllowGet);
+
+        }
+        /// <summary>
+        /// 删除
+        /// </summary>
+        /// <param name="ids">id</param>
+        /// <returns></returns>
+        public string AllDelele(string ids)
+        {
+            var data = Request.Form["ids"];
+            int success = 0;
+            string[] bb = ids.Split(',');
+
+            Dictionary<string, object> sessionvalue = Session["SessionManagerInfo"] as Dictionary<string, object>;
+
+            sys_log Remove = new sys_log();
+            Remove.action_type = ActionEnum.删除.ToString();
+            Remove.admin_id = sessionvalue["AdminId"].ToString();
+            Remove.description = sessionvalue["AdminId"].ToString() + "删除了系统日志";
+            Remove.login_ip = GetAddressIp();
+            Remove.add_time = DateTime.Parse(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+
+            for (int i = 0; i < bb.Length; i++)
+            {
+                new BLL.sys_log().Delete(long.Parse(bb[i]));
+                success++;
+            }
+
+            new BLL.sys_log().Add(Remove);
+
+            JObject json = new JObject(new JProperty("Succsee", success));
+
+            return json.ToString();
+        }
+        public string GetAddressIp()
+        {
+            string AddressIP = string.Empty;
+            foreach (global::System.Net.IPAddress _IPAddress in global::System.Net.Dns.GetHostEntry(global::System.Net.Dns.GetHostName()).AddressList)
+            {
+                if (_IPAddress.AddressFamily.ToString() == "InterNetwork")
+                {
+                    AddressIP = _IPAddress.ToString();
+                }
+            }
+            return AddressIP;
+        }
+
+    }
+}
