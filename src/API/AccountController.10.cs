@@ -55,12 +55,12 @@ namespace JaltaNex.Web.Controllers.API
 
         private void CheckParamForUpdateUserAvatar()
         {
-            if (String.IsNullOrEmpty(ParamsBody.user_id))
+            if (String.IsNullOrEmpty(ParamsBody.user_id.ToString()))
             {
                 ThrowException(201, "缺少参数-{user_id}");
             }
 
-            if (String.IsNullOrEmpty(ParamsBody.avatar))
+            if (String.IsNullOrEmpty(ParamsBody.avatar.ToString()))
             {
                 ThrowException(201, "缺少参数-{avatar}");
             }
@@ -80,7 +80,7 @@ namespace JaltaNex.Web.Controllers.API
 
         private void CheckParamForUserLogout()
         {
-            if (String.IsNullOrEmpty(ParamsBody.user_id))
+            if (String.IsNullOrEmpty(ParamsBody.user_id.ToString()))
             {
                 ThrowException(201, "缺少参数-{user_id}");
             }
@@ -142,7 +142,7 @@ namespace JaltaNex.Web.Controllers.API
         }
         private void CheckParamForGetUserInfo()
         {
-            if (String.IsNullOrEmpty(ParamsBody.user_id))
+            if (String.IsNullOrEmpty(ParamsBody.user_id.ToString()))
             {
                 ThrowException(201, "缺少参数-{user_id}");
             }

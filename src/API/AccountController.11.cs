@@ -30,9 +30,9 @@ namespace JaltaNex.Web.Controllers.API
         /// </summary>
         private void CheckParamForGetCode()
         {
-            if (string.IsNullOrEmpty(ParamsBody.phone)) ThrowException(201, "缺少参数-{phone}");
+            if (string.IsNullOrEmpty(ParamsBody.phone.ToString())) ThrowException(201, "缺少参数-{phone}");
             //操作类别ForgetPassword密码找回  ForgetUsername用户名找回
-            if (string.IsNullOrEmpty(ParamsBody.action)) ThrowException(201, "缺少参数-{action}");
+            if (string.IsNullOrEmpty(ParamsBody.action.ToString())) ThrowException(201, "缺少参数-{action}");
         }
 
         /// <summary>
@@ -47,7 +47,7 @@ namespace JaltaNex.Web.Controllers.API
 
             var postDataText = "param=" + toMobilePhone + "&title=" + title ?? "";
             var postData = Encoding.UTF8.GetBytes(postDataText);
-            var webReq = WebRequest.Create("http://ids.example/ajaxhandler.ashx?action=SendPhoneVerifyCode") as HttpWebRequest;
+            var webReq = WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["IdsUrl"] + "/ajaxhandler.ashx?action=SendPhoneVerifyCode") as HttpWebRequest;
             webReq.Method = "POST"; //参考https://developer.mozilla.org/en-US/docs/Web/HTTP/Methods来了解它们的区别
             webReq.ContentType = "application/x-www-form-urlencoded"; //指定了发送给服务器的数据的类型，表单数据的类型是application/x-www-form-urlencoded
             webReq.ContentLength = postData.Length;
@@ -109,7 +109,7 @@ namespace JaltaNex.Web.Controllers.API
                 ThrowException(203, "验证信息有误");
             }
 
-            model.password = newPassword;
+            model.password = Utils.MD5(newPassword);
             model.update_time = DateTime.Parse(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
 
             if (_bll.Update(model))

@@ -94,6 +94,7 @@ namespace JaltaNex.Web.Controllers.API
             };
             if (_bll.Add(model))
             {
+                UserJoinCompet(ParamsBody.compet_id.ToString(), model.user_id);
                 string aa = "";
                 try
                 {

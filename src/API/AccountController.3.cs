@@ -9,8 +9,6 @@ using System.Drawing.Imaging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using JaltaNex.Common;
-using JaltaNex.Web.Filters;
-using JaltaNex.Web.ResourceFilters;
 
 
 namespace JaltaNex.Web.Controllers.API

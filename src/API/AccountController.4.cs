@@ -86,7 +86,7 @@ namespace JaltaNex.Web.Controllers.API
             string param = this.ParamsBody.value.ToString();
             // Escaping the value keeps it inside the single param query field, so an "&" or "=" in
             // it cannot add parameters.
-            HttpWebRequest request = WebRequest.Create("http://ids.example/ajaxhandler.ashx?action=HasUserId&param=" + Uri.EscapeDataString(param)) as HttpWebRequest;
+            HttpWebRequest request = WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["IdsUrl"] + "/ajaxhandler.ashx?action=HasUserId&param=" + Uri.EscapeDataString(param)) as HttpWebRequest;
             request.Method = "get";
             try
             {

@@ -1,8 +1,6 @@
 using JaltaNex.BLL;
 using JaltaNex.Common;
 using JaltaNex.Model;
-using JaltaNex.Model.Menu;
-using JaltaNex.Model.View;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Net.Http;

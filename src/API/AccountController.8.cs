@@ -13,15 +13,12 @@ using JaltaNex.Common;
 using JaltaNex.Model;
 using JaltaNex.BLL;
 using System.Web.Http;
-using JaltaNex.Web.Utils;
 using Newtonsoft.Json.Linq;
-using JaltaNex.Web.CommonFilters;
-using JaltaNex.Web.CustomResult;
 
 
 namespace JaltaNex.Web.Controllers.API
 {
-    public class AccountController : CustomApiController
+    public partial class AccountController : CustomApiController
     {
         private string UpdateUserFormValue()
         {

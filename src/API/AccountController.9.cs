@@ -1,5 +1,4 @@
 using Newtonsoft.Json.Linq;
-using JaltaNex.BLL;
 using JaltaNex.Model;
 using System;
 using System.Web;
@@ -31,7 +30,7 @@ namespace JaltaNex.Web.Controllers.API
                 ThrowException(203, "原始密码不正确");
             }
             //第3步: 如果用户原密码正确,则修改密码
-            user.password = newpassword;
+            user.password = Common.Utils.MD5(newpassword);
             user.update_time = DateTime.Parse(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
             if (_bll.Update(user))
             {

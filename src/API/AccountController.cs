@@ -5,7 +5,6 @@ using System.Web.Http.Description;
 using System.Net.Http;
 using System.Web.Http;
 using System.Net.Http.Headers;
-using JaltaNex.Web.Utils;
 using System.Security.Cryptography;
 using System.Runtime.Remoting;
 using Newtonsoft.Json;
@@ -79,9 +78,7 @@ namespace JaltaNex.Web.Controllers.API
                         CheckParamsOfBody(CheckParamForUpdateUserAvatar);
                         resultInfo = UpdateUserAvatar();
                         break;
-                    // The case label contains a space after "users.", so only a method string
-                    // spelled exactly that way reaches logout.
-                    case "co.users. logout":
+                    case "co.users.logout":
                         //验证参数Body
                         CheckParamsOfBody(CheckParamForUserLogout);
                         resultInfo = UserLogout();

@@ -3,10 +3,6 @@ using JaltaNex.Model;
 using Newtonsoft.Json;
 using System.Web.Http;
 using JaltaNex.BLL;
-using JaltaNex.BLL.Attachment;
-using JaltaNex.BLL.Log;
-using JaltaNex.Model.Communication;
-using JaltaNex.BLL.Communication.Push;
 using System.Web;
 
 namespace JaltaNex.Web.Controllers.API

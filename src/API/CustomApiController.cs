@@ -43,7 +43,7 @@ namespace JaltaNex.Web.Controllers.API {
         /// <summary>
         /// Body信息
         /// </summary>
-        public object ParamsBody { get; set; }
+        public dynamic ParamsBody { get; set; }
         #region 私有方法
 
         /// <summary>

@@ -1,11 +1,7 @@
 using System.Net.Http;
 using System.Web.Http;
 using System.Web.Security;
-using AppBox;
 using JaltaNex.BLL;
-using AppBox.Web.Common;
-using AppBox.Web.Security.Core;
-using AppBox.Web.Security.Expression;
 using JaltaNex.Model;
 using JaltaNex.Common;
 using Newtonsoft.Json;

@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using NPOI.XSSF.UserModel;
 using System.Web;
-using JaltaNex.Model.Dto;
 
 
 

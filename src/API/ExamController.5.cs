@@ -19,7 +19,6 @@ using NPOI.XSSF.UserModel;
 using System.Web.Script.Serialization;
 using System.Configuration;
 using System.Text.RegularExpressions;
-using JaltaNex.Web.Helpers;
 
 namespace JaltaNex.Web.Controllers.API
 {

@@ -11,7 +11,6 @@ using System.Web.Script.Serialization;
 using JaltaNex.BLL;
 using JaltaNex.Common;
 using JaltaNex.Model;
-using JaltaNex.Web.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

@@ -1,7 +1,5 @@
-using JaltaNex.BLL;
 using JaltaNex.Common;
 using JaltaNex.Model;
-using JaltaNex.Web.Models;
 using System;
 using System.Data;
 using System.Linq;

@@ -1,6 +1,5 @@
 using JaltaNex.BLL;
 using JaltaNex.Common;
-using JaltaNex.Common.IEncrypt;
 using JaltaNex.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,6 +1,3 @@
-using AppBox.Data;
-using AppBox.Store;
-using AppBox.Web.Common;
 
 using Newtonsoft.Json;
 using System;

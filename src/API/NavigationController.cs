@@ -1,10 +1,7 @@
 using System.Net.Http;
 using System.Web.Http;
 using System.Web.Security;
-using AppBox;
 using JaltaNex.BLL;
-using AppBox.Web.Common;
-using AppBox.Web.Security.Core;
 
 using JaltaNex.Model;
 
@@ -13,12 +10,10 @@ namespace JaltaNex.Web.Controllers.API
 {
     public class NavigationController : ApiController
     {
-        /// <summary>
-        /// parentId is never read; the same fixed string is always returned.
-        /// </summary>
         public string GetListOfNavByParentId(int parentId)
         {
-            return "{dfdfdfdfdf}";
+            var manager = System.Web.HttpContext.Current.Session["SessionManagerInfo"] as System.Collections.Generic.Dictionary<string, object>;
+            return manager == null ? "[]" : new Admin.HomeController().SonNavigation(manager["AuthMenu"] as System.Collections.Generic.List<menu>, parentId).ToString();
         }
     }
 }

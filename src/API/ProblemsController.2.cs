@@ -60,7 +60,7 @@ namespace JaltaNex.Web.Controllers.API
             }
             if (!string.IsNullOrEmpty(letter.ToString()))
             {
-                string[] ListLetter = Utils.SplitString(letter, ",");
+                string[] ListLetter = Utils.SplitString(letter.ToString(), ",");
                 string filterTags = string.Empty;
                 foreach (string t in ListLetter)
                 {
@@ -74,7 +74,7 @@ namespace JaltaNex.Web.Controllers.API
             if (!string.IsNullOrEmpty(read_level.ToString()))
                 filter.Append(string.Format(" [read_level] = {0} and ", Regex.Replace(read_level.ToString(), "[^0-9]", "")));
             if (!string.IsNullOrEmpty(status.ToString()))
-                filter.Append(string.Format(" [stats] = {0} and ", Regex.Replace(status.ToString(), "[^0-9]", "")));
+                filter.Append(string.Format(" [status] = {0} and ", Regex.Replace(status.ToString(), "[^0-9]", "")));
             // The date bounds are inclusive on both ends and can be given alone or together.
             if (!string.IsNullOrEmpty(issue_time1.ToString()))
                 filter.Append(string.Format(" [issue_time] >= '{0}' and ", issue_time1.ToString().Replace("'", "''")));

@@ -7,7 +7,6 @@ using System.Text.RegularExpressions;
 using JaltaNex.BLL;
 using JaltaNex.Common.Enums;
 using Newtonsoft.Json.Linq;
-using JaltaNex.Common.Utility;
 using JaltaNex.Web;
 using JaltaNex.Model;
 using System.Data.SqlClient;

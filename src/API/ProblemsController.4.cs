@@ -148,7 +148,7 @@ namespace JaltaNex.Web.Controllers.API
                     new JObject(
                         new JProperty("code", "200"),
                         new JProperty("msg", "获取数据成功！"),
-                        new JProperty("version", CustomApiController.Version))),
+                        new JProperty("version", Version))),
                 new JProperty("param", new JObject(
                     new JProperty("list", jArray)))).ToString();
         }

@@ -1,9 +1,6 @@
-using JaltaNex.API.Model;
 using JaltaNex.BLL;
 using JaltaNex.Common;
 using JaltaNex.Model;
-using JaltaNex.Model.YL;
-using JaltaNex.Model.YL.Out;
 using Newtonsoft.Json;
 using System.Text.RegularExpressions;
 using System.Web;

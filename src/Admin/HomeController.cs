@@ -267,7 +267,7 @@ namespace JaltaNex.Web.Controllers.Admin
             try
             {
                 //拼接请求链接
-                string strUrl = "http://192.168.1.120:8092/Api/GetAccountInfo";
+                string strUrl = System.Configuration.ConfigurationManager.AppSettings["AccountApiUrl"];
 
                 string DUrl = "ACode=" + ACode + "&AppId=YOUR_APP_ID&Secret=YOUR_APP_SECRET&AllMenu=1";
 

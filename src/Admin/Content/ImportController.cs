@@ -46,7 +46,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                 //微软官方定义：ASP.NET 中的应用程序缓冲并不是跨应用程序共享的。另外 Cache.Insert 方法会创建对象的新实例。
                 //只要将引用赋值给 Cache 对象，当再次检索该项时，将返回该引用，而不是该项副本。
 
-                HttpContext.Cache.Insert("importData", dt, null, System.Web.Caching.Cache.NoAbsoluteExpiration, TimeSpan.FromSeconds(60));
+                HttpContext.Cache.Insert("importData", dt, null, global::System.Web.Caching.Cache.NoAbsoluteExpiration, TimeSpan.FromSeconds(60));
                 ViewBag.State = "1";
             }
             catch
@@ -87,7 +87,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
 
             try
             {
-                using (fs = System.IO.File.OpenRead(path))   //打开一个Excel文件
+                using (fs = global::System.IO.File.OpenRead(path))   //打开一个Excel文件
                 {
                     //根据指定的文件名创建相应的对象
                     if (path.IndexOf(".xlsx") > 0) // 2007版本
@@ -224,7 +224,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                 }
                 //重新覆盖缓存
 
-                HttpContext.Cache.Insert("importData", dt, null, System.Web.Caching.Cache.NoAbsoluteExpiration, TimeSpan.FromSeconds(60));
+                HttpContext.Cache.Insert("importData", dt, null, global::System.Web.Caching.Cache.NoAbsoluteExpiration, TimeSpan.FromSeconds(60));
             }
             if (dt != null)
             {
@@ -352,9 +352,9 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                 }
                 model.status = 6;
                 model.score = int.Parse("10");
-                model.issue_time = System.DateTime.Parse(System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
-                model.add_time = System.DateTime.Parse(System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
-                model.update_time = System.DateTime.Parse(System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+                model.issue_time = global::System.DateTime.Parse(global::System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+                model.add_time = global::System.DateTime.Parse(global::System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+                model.update_time = global::System.DateTime.Parse(global::System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
             }
             return model;
         }
@@ -370,7 +370,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                 dataTable.Rows[i]["id"] = i + 1;
             }
             //重新更新缓存
-            HttpContext.Cache.Insert("importData", dataTable, null, System.Web.Caching.Cache.NoAbsoluteExpiration, TimeSpan.FromSeconds(60));
+            HttpContext.Cache.Insert("importData", dataTable, null, global::System.Web.Caching.Cache.NoAbsoluteExpiration, TimeSpan.FromSeconds(60));
             if (dataTable.Rows.Count > 0)
             {
 

@@ -450,9 +450,9 @@ namespace JaltaNex.Web.Controllers.Admin.Content
 
             var bmp = QrCodeOp.QrCodeEncoderUtil(code);
             MemoryStream ms = new MemoryStream();
-            bmp.Save(ms, System.Drawing.Imaging.ImageFormat.Gif);
+            bmp.Save(ms, global::System.Drawing.Imaging.ImageFormat.Gif);
 
-            string strRamNum = System.DateTime.Now.ToFileTime().ToString();
+            string strRamNum = global::System.DateTime.Now.ToFileTime().ToString();
             string path = Server.MapPath("~") + "Upload\\QRImages\\" + strRamNum + ".jpg";
 
             string dirPath = Server.MapPath("~") + "Upload\\QRImages\\";

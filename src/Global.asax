@@ -1,0 +1,1 @@
+<%@ Application Inherits="JaltaNex.Web.MvcApplication" Language="C#" %>

@@ -1,0 +1,94 @@
+// Stand-in for SQL Server for this project: it runs the SQL on a SQLite file through
+// Mono.Data.Sqlite. It is not SQL Server and not Microsoft's SqlClient provider.
+using System;
+using System.Globalization;
+using Mono.Data.Sqlite;
+
+namespace SqlServer
+{
+    /// <summary>NEWID(): a new Guid as text, upper case like SQL Server prints it.</summary>
+    [SqliteFunction(Name = "NEWID", Arguments = 0, FuncType = FunctionType.Scalar)]
+    public sealed class NewIdFunction : SqliteFunction
+    {
+        public override object Invoke(object[] args)
+        {
+            return Guid.NewGuid().ToString().ToUpperInvariant();
+        }
+    }
+
+    /// <summary>GETDATE(): local now, written by Mono.Data.Sqlite in the same text form as a DateTime parameter.</summary>
+    [SqliteFunction(Name = "GETDATE", Arguments = 0, FuncType = FunctionType.Scalar)]
+    public sealed class GetDateFunction : SqliteFunction
+    {
+        public override object Invoke(object[] args)
+        {
+            return DateTime.Now;
+        }
+    }
+
+    /// <summary>DATEDIFF(unit, start, end): the number of unit boundaries crossed from start to end.</summary>
+    [SqliteFunction(Name = "DATEDIFF", Arguments = 3, FuncType = FunctionType.Scalar)]
+    public sealed class DateDiffFunction : SqliteFunction
+    {
+        public override object Invoke(object[] args)
+        {
+            if (args[1] is DBNull || args[2] is DBNull)
+            {
+                return null;
+            }
+            try
+            {
+                DateTime start = ToDate(args[1]);
+                DateTime end = ToDate(args[2]);
+                switch (Convert.ToString(args[0], CultureInfo.InvariantCulture).Trim('[', ']', ' ').ToLowerInvariant())
+                {
+                    case "year": case "yy": case "yyyy":
+                        return (long)(end.Year - start.Year);
+                    case "quarter": case "qq": case "q":
+                        return (long)(end.Year * 4 + (end.Month - 1) / 3 - start.Year * 4 - (start.Month - 1) / 3);
+                    case "month": case "mm": case "m":
+                        return (long)(end.Year * 12 + end.Month - start.Year * 12 - start.Month);
+                    case "week": case "wk": case "ww":
+                        // Weeks start on Sunday; 0001-01-01 was a Monday.
+                        return Boundaries(start.AddDays(1), end.AddDays(1), TimeSpan.TicksPerDay * 7);
+                    case "day": case "dd": case "d": case "dayofyear": case "dy": case "y":
+                        return Boundaries(start, end, TimeSpan.TicksPerDay);
+                    case "hour": case "hh":
+                        return Boundaries(start, end, TimeSpan.TicksPerHour);
+                    case "minute": case "mi": case "n":
+                        return Boundaries(start, end, TimeSpan.TicksPerMinute);
+                    case "second": case "ss": case "s":
+                        return Boundaries(start, end, TimeSpan.TicksPerSecond);
+                    case "millisecond": case "ms":
+                        return Boundaries(start, end, TimeSpan.TicksPerMillisecond);
+                    default:
+                        throw new ArgumentException("DATEDIFF: unsupported unit " + args[0]);
+                }
+            }
+            catch (Exception ex)
+            {
+                // Mono.Data.Sqlite turns a returned exception into an SQL error.
+                return ex;
+            }
+        }
+
+        private static long Boundaries(DateTime start, DateTime end, long unit)
+        {
+            return end.Ticks / unit - start.Ticks / unit;
+        }
+
+        private static DateTime ToDate(object value)
+        {
+            if (value is DateTime)
+            {
+                return (DateTime)value;
+            }
+            if (value is string)
+            {
+                return DateTime.Parse((string)value, CultureInfo.InvariantCulture);
+            }
+            // A number is days since 1900-01-01, as in SQL Server.
+            return new DateTime(1900, 1, 1).AddDays(Convert.ToDouble(value, CultureInfo.InvariantCulture));
+        }
+    }
+}
