@@ -35,8 +35,8 @@ namespace JaltaNex.Web.Controllers.API
         private string RobotTest()
         {
             var re = "";
-            var compet_id = ParamsBody.compet_id.ToString();
-            var cd_id = ParamsBody.cd_id.ToString();
+            string compet_id = ParamsBody.compet_id.ToString();
+            string cd_id = ParamsBody.cd_id.ToString();
             var compet = new JaltaNex.BLL.compet().GetModel(Convert.ToInt64(compet_id));
             var competdetail = new JaltaNex.BLL.compet_details().GetModel(Convert.ToInt64(cd_id));
             // Robots may only enter a competition whose category is "Wisdom" or which is marked as

@@ -32,9 +32,9 @@ namespace JaltaNex.Web.Controllers.API
        /// <returns></returns>
        private string ResultCompetScore()
         {
-            var compeId = ParamsBody.compet_id.ToString();
-            var cdId = ParamsBody.cd_id.ToString();
-            var realName = ParamsBody.real_name.ToString();
+            string compeId = ParamsBody.compet_id.ToString();
+            string cdId = ParamsBody.cd_id.ToString();
+            string realName = ParamsBody.real_name.ToString();
             long competIdValue;
             // If compet_id does not parse, competIdValue stays 0 and the queries below filter on
             // compet_id=0.

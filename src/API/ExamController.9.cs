@@ -52,7 +52,7 @@ namespace JaltaNex.Web.Controllers.API
             }
             string safeUserId = (user_id ?? "").Replace("'", "''");
             //检测此用户是否已参加过考试，如果参加过，则再次查找时，会返回上次保存的答案
-            List<compet_details_users> list_cdu = _bCompetDetailsUsers.GetModelList("compet_id=" + competId + " and cd_id=" + cdId + " and user_id='" + safeUserId + "'");
+            List<compet_details_users> list_cdu = _bCompetDetailsUsers.GetModelList("score>=0 and compet_id=" + competId + " and cd_id=" + cdId + " and user_id='" + safeUserId + "'");
             JObject data = new JObject();
             if (list_cdu.Count > 0)//此用户已参加过考试
             {

@@ -267,7 +267,7 @@ namespace JaltaNex.Web.Controllers.Admin
             try
             {
                 //拼接请求链接
-                string strUrl = System.Configuration.ConfigurationManager.AppSettings["AccountApiUrl"];
+                string strUrl = global::System.Configuration.ConfigurationManager.AppSettings["AccountApiUrl"];
 
                 string DUrl = "ACode=" + ACode + "&AppId=YOUR_APP_ID&Secret=YOUR_APP_SECRET&AllMenu=1";
 

@@ -2,7 +2,6 @@ using System.Web;
 using System.Web.Http;
 using System.Web.Mvc;
 using System.Web.Routing;
-using System.Web.SessionState;
 using JaltaNex.Web.App_Start;
 
 namespace JaltaNex.Web
@@ -14,17 +13,6 @@ namespace JaltaNex.Web
             GlobalConfiguration.Configure(WebApiConfig.Register);
             FilterConfig.RegisterGlobalFilters(GlobalFilters.Filters);
             RouteConfig.RegisterRoutes(RouteTable.Routes);
-        }
-
-        /// <summary>
-        /// Web API 请求也使用会话（注销、导航菜单）
-        /// </summary>
-        protected void Application_PostAuthorizeRequest()
-        {
-            if (HttpContext.Current.Request.AppRelativeCurrentExecutionFilePath.StartsWith("~/api", System.StringComparison.OrdinalIgnoreCase))
-            {
-                HttpContext.Current.SetSessionStateBehavior(SessionStateBehavior.Required);
-            }
         }
     }
 }
