@@ -26,6 +26,7 @@ trap 'exit 0' INT TERM
 mono "$ROOT/stubs/SignIn/bin/SignIn.exe" 8092 http://127.0.0.1:8080 & pids+=($!)
 mono "$ROOT/stubs/Ids/bin/Ids.exe" 8093 & pids+=($!)
 fastcgi-mono-server4 /applications=/:"$SRC" /socket=tcp:127.0.0.1:9000 & pids+=($!)
+until (exec 3<>/dev/tcp/127.0.0.1/9000) 2>/dev/null; do sleep 0.5; done
 
 cat > "$RUN/nginx.conf" <<CONF
 worker_processes 1;

@@ -53,6 +53,7 @@ namespace JaltaNex.Web.Controllers.API
             webReq.ContentLength = postData.Length;
             var newStream = webReq.GetRequestStream();
             newStream.Write(postData, 0, postData.Length); //将表单数据放在发送流中
+            newStream.Close();
             // 所有web请求在客户端发出请求后一定会从服务端得到一些返回值（如状态码表明请求是否成功等），
             // WebResponse就是服务端返回信息的类，有了这些框架的支持我们可以很容易的获得返回值。
             try
@@ -66,6 +67,7 @@ namespace JaltaNex.Web.Controllers.API
 
                     //将数组对象解析出来
                     var resujt = (JObject)JsonConvert.DeserializeObject(new System.IO.StreamReader(streamReceive, encoding).ReadToEnd());
+                    webResponse.Close();
                     if (resujt != null && resujt["status"].ToString() == "y")
                     {
                         _result = result = new JObject {

@@ -97,6 +97,7 @@ namespace JaltaNex.Web.Controllers.API
                     Encoding encoding = Encoding.GetEncoding("utf-8");
                     StreamReader streamReader = new StreamReader(stream, encoding);
                     string content = streamReader.ReadToEnd();
+                    response.Close();
                     if (!string.IsNullOrEmpty(content))
                     {
                         // The remote body goes back unparsed, as a string under param.result, with

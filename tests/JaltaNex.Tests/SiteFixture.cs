@@ -27,9 +27,22 @@ namespace JaltaNex.Tests
         {
             File.Delete(DataFile);
             _start = Process.Start(new ProcessStartInfo("bash", "\"" + Path.Combine(Root, "start.sh") + "\"") { UseShellExecute = false });
-            for (int i = 0; i < 600 && !PortOpen(8080); i++) Thread.Sleep(500);
-            // The first request compiles and starts the application.
-            Api("Account", "co.users.userinfo", new JObject { { "user_id", "warmup" } });
+            try
+            {
+                for (int i = 0; i < 600 && !PortOpen(8080); i++) Thread.Sleep(500);
+                // The first request compiles and starts the application, and creates the data file.
+                Api("Account", "co.users.userinfo", new JObject { { "user_id", "warmup" } });
+                // What no job makes: the organisation (a customer whose service has not expired) and its
+                // stages 1 to 4, the exam types that the results boards know.
+                Sql("insert into library(OrgId,OrgName,Status,Expiry) values('1001','示例图书馆',0,'2099-01-01 00:00:00')");
+                foreach (var title in new[] { "初赛", "复赛", "半决赛", "决赛" })
+                    Sql("insert into stage(ssCompet,ssOrganization,title,isUse,sort,isDel) values('Wisdom','1001',@p0,0,(select count(*)+1 from stage),0)", title);
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
         }
 
         private static string FindRoot()

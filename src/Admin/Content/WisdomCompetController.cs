@@ -453,9 +453,9 @@ namespace JaltaNex.Web.Controllers.Admin.Content
             bmp.Save(ms, global::System.Drawing.Imaging.ImageFormat.Gif);
 
             string strRamNum = global::System.DateTime.Now.ToFileTime().ToString();
-            string path = Server.MapPath("~") + "Upload\\QRImages\\" + strRamNum + ".jpg";
+            string path = Server.MapPath("~") + "Upload/QRImages/" + strRamNum + ".jpg";
 
-            string dirPath = Server.MapPath("~") + "Upload\\QRImages\\";
+            string dirPath = Server.MapPath("~") + "Upload/QRImages/";
             if (!Directory.Exists(dirPath))
             {
                 Directory.CreateDirectory(dirPath);

@@ -14,7 +14,7 @@ namespace JaltaNex.Web.Controllers.Admin.System
         {
             if (!(string.IsNullOrEmpty(qrcode) || string.IsNullOrEmpty(co)))
             {
-                string Images = Path.GetFullPath(Server.MapPath("~") + "Upload\\QRImages\\");
+                string Images = Path.GetFullPath(Server.MapPath("~") + "Upload/QRImages/");
                 string filepath = Path.GetFullPath(Path.Combine(Images, co + ".jpg"));
                 if (!filepath.StartsWith(Images, StringComparison.OrdinalIgnoreCase))
                 {

@@ -56,12 +56,12 @@ namespace JaltaNex.BLL
         }
 
         /// <summary>
-        /// 增加一条数据，返回自增编号（非自增主键的表返回影响的行数）
+        /// 增加一条数据（空值的列取表的默认值），返回自增编号（非自增主键的表返回影响的行数）
         /// </summary>
         public long Add(T model)
         {
             var parameters = new Dictionary<string, object>();
-            var columns = _properties.Where(p => !_identity || p.Name != _key).ToList();
+            var columns = _properties.Where(p => (!_identity || p.Name != _key) && p.GetValue(model) != null).ToList();
             columns.ForEach(p => parameters["@" + p.Name] = p.GetValue(model));
             string sql = "insert into " + TableName + "(" + string.Join(",", columns.Select(p => "[" + p.Name + "]")) + ") values ("
                 + string.Join(",", columns.Select(p => "@" + p.Name)) + ")";
