@@ -1,12 +1,12 @@
 /* Shared by the admin list pages: a layui table (id "list") over a JSON list, and calls on its checked rows. */
 var Admin = {
-    // Loads url (a JSON array, or {data: [...]}) into the table #list; cols are layui columns.
+    // Loads url (a JSON array) into the table #list; cols are layui columns.
     table: function (url, cols, method) {
         layui.use('table', function () {
             layui.table.render({
                 elem: '#list', id: 'list', url: url, method: method || 'get', page: false, limit: 10000,
                 cols: [[{ type: 'checkbox' }].concat(cols)],
-                parseData: function (res) { var rows = res.data || res; return { code: 0, count: rows.length, data: rows }; }
+                parseData: function (res) { return { code: 0, count: res.length, data: res }; }
             });
         });
     },

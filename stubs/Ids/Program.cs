@@ -14,13 +14,8 @@ namespace Ids
 {
     class Program
     {
-        // user id -> phone
-        static readonly Dictionary<string, string> users = new Dictionary<string, string>
-        {
-            { "10001", "13800000001" },
-            { "10002", "13800000002" },
-            { "10003", "13900000003" },
-        };
+        // user ids
+        static readonly HashSet<string> users = new HashSet<string> { "10001", "10002", "10003" };
 
         static readonly Random random = new Random();
 
@@ -64,7 +59,7 @@ namespace Ids
             if (action == "HasUserId")
             {
                 string id = query["param"] ?? "";
-                Send(ctx, 200, users.ContainsKey(id)
+                Send(ctx, 200, users.Contains(id)
                     ? "{\"status\":\"y\",\"info\":\"用户已存在\"}"
                     : "{\"status\":\"n\",\"info\":\"用户不存在\"}");
             }

@@ -9,19 +9,18 @@ namespace SqlServer
 {
     /// <summary>
     /// Command that rewrites only the T-SQL that SQLite cannot parse (TOP, @@IDENTITY,
-    /// SCOPE_IDENTITY(), the DATEDIFF unit, IDENTITY keys) and runs it on the inner SqliteCommand.
+    /// the DATEDIFF unit, IDENTITY keys) and runs it on the inner SqliteCommand.
     /// </summary>
     public sealed class SqlServerCommand : DbCommand
     {
         private const RegexOptions Options = RegexOptions.IgnoreCase | RegexOptions.CultureInvariant;
-        private static readonly Regex Top = new Regex(@"\bselect(\s+distinct)?\s+top\s*(?:\(\s*([@\w]+)\s*\)|(\d+))", Options);
-        private static readonly Regex Identity = new Regex(@"@@IDENTITY\b|\bSCOPE_IDENTITY\s*\(\s*\)", Options);
+        private static readonly Regex Top = new Regex(@"\bselect\s+top\s+(\d+)", Options);
+        private static readonly Regex Identity = new Regex(@"@@IDENTITY\b", Options);
         private static readonly Regex DateDiffUnit = new Regex(@"\bDATEDIFF\s*\(\s*\[?([a-z]+)\]?\s*,", Options);
         private static readonly Regex IdentityKey = new Regex(@"\b(?:big)?int\s+IDENTITY\s*\(\s*\d+\s*,\s*\d+\s*\)(?:\s+NOT\s+NULL)?\s+PRIMARY\s+KEY\b", Options);
         private readonly SqliteCommand inner = new SqliteCommand();
         private string commandText = "";
         private SqlServerConnection connection;
-        private SqlServerTransaction transaction;
 
         public override string CommandText
         {
@@ -74,12 +73,8 @@ namespace SqlServer
 
         protected override DbTransaction DbTransaction
         {
-            get { return transaction; }
-            set
-            {
-                transaction = (SqlServerTransaction)value;
-                inner.Transaction = transaction == null ? null : transaction.Inner;
-            }
+            get { return null; }
+            set { }
         }
 
         /// <summary>Rewrites the T-SQL that SQLite cannot parse; everything else is left as it is.</summary>
@@ -93,9 +88,8 @@ namespace SqlServer
                 // The limit goes where the select ends: the ')' closing its subquery, a ';' or the end.
                 int rest = m.Index + m.Length;
                 int end = EndOfSelect(sql, rest);
-                string limit = m.Groups[2].Success ? m.Groups[2].Value : m.Groups[3].Value;
-                sql = sql.Substring(0, m.Index) + "select" + m.Groups[1].Value + sql.Substring(rest, end - rest).TrimEnd()
-                    + " limit " + limit + sql.Substring(end);
+                sql = sql.Substring(0, m.Index) + "select" + sql.Substring(rest, end - rest).TrimEnd()
+                    + " limit " + m.Groups[1].Value + sql.Substring(end);
             }
             return sql;
         }

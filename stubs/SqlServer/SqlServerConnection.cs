@@ -47,11 +47,6 @@ namespace SqlServer
         {
         }
 
-        public SqlServerConnection(string connectionString)
-        {
-            ConnectionString = connectionString;
-        }
-
         internal SqliteConnection Inner
         {
             get { return inner; }
@@ -66,7 +61,7 @@ namespace SqlServer
                 DbConnectionStringBuilder builder = new DbConnectionStringBuilder { ConnectionString = connectionString };
                 object source;
                 dataFile = null;
-                if (builder.TryGetValue("Data Source", out source) && !string.Equals((string)source, ":memory:", StringComparison.OrdinalIgnoreCase))
+                if (builder.TryGetValue("Data Source", out source))
                 {
                     string directory = AppDomain.CurrentDomain.GetData("DataDirectory") as string ?? AppDomain.CurrentDomain.BaseDirectory;
                     dataFile = Path.GetFullPath(((string)source).Replace("|DataDirectory|", directory.TrimEnd('/', '\\') + Path.DirectorySeparatorChar));
@@ -123,7 +118,7 @@ namespace SqlServer
 
         protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel)
         {
-            return new SqlServerTransaction(this, inner.BeginTransaction(isolationLevel));
+            throw new NotSupportedException();
         }
 
         protected override DbCommand CreateDbCommand()
@@ -169,49 +164,6 @@ namespace SqlServer
                 File.Delete(dataFile);
                 throw;
             }
-        }
-    }
-
-    /// <summary>Transaction wrapper, so that Connection gives back the SqlServerConnection.</summary>
-    public sealed class SqlServerTransaction : DbTransaction
-    {
-        private readonly SqlServerConnection connection;
-
-        internal SqlServerTransaction(SqlServerConnection connection, SqliteTransaction inner)
-        {
-            this.connection = connection;
-            Inner = inner;
-        }
-
-        internal SqliteTransaction Inner { get; private set; }
-
-        public override IsolationLevel IsolationLevel
-        {
-            get { return Inner.IsolationLevel; }
-        }
-
-        protected override DbConnection DbConnection
-        {
-            get { return connection; }
-        }
-
-        public override void Commit()
-        {
-            Inner.Commit();
-        }
-
-        public override void Rollback()
-        {
-            Inner.Rollback();
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing)
-            {
-                Inner.Dispose();
-            }
-            base.Dispose(disposing);
         }
     }
 }

@@ -1,7 +1,6 @@
 // Stand-in for SQL Server for this project: it runs the SQL on a SQLite file through
 // Mono.Data.Sqlite. It is not SQL Server and not Microsoft's SqlClient provider.
 using System.Data.Common;
-using Mono.Data.Sqlite;
 
 namespace SqlServer
 {
@@ -19,16 +18,6 @@ namespace SqlServer
             return new SqlServerConnection();
         }
 
-        public override DbCommand CreateCommand()
-        {
-            return new SqlServerCommand();
-        }
-
-        public override DbParameter CreateParameter()
-        {
-            return new SqliteParameter();
-        }
-
         public override DbDataAdapter CreateDataAdapter()
         {
             return new SqlServerDataAdapter();
@@ -40,11 +29,6 @@ namespace SqlServer
     {
         public SqlServerDataAdapter()
         {
-        }
-
-        public SqlServerDataAdapter(DbCommand selectCommand)
-        {
-            SelectCommand = selectCommand;
         }
     }
 }

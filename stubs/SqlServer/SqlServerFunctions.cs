@@ -26,7 +26,7 @@ namespace SqlServer
         }
     }
 
-    /// <summary>DATEDIFF(unit, start, end): the number of unit boundaries crossed from start to end.</summary>
+    /// <summary>DATEDIFF(unit, start, end): the number of hour or second boundaries crossed from start to end.</summary>
     [SqliteFunction(Name = "DATEDIFF", Arguments = 3, FuncType = FunctionType.Scalar)]
     public sealed class DateDiffFunction : SqliteFunction
     {
@@ -42,25 +42,10 @@ namespace SqlServer
                 DateTime end = ToDate(args[2]);
                 switch (Convert.ToString(args[0], CultureInfo.InvariantCulture).Trim('[', ']', ' ').ToLowerInvariant())
                 {
-                    case "year": case "yy": case "yyyy":
-                        return (long)(end.Year - start.Year);
-                    case "quarter": case "qq": case "q":
-                        return (long)(end.Year * 4 + (end.Month - 1) / 3 - start.Year * 4 - (start.Month - 1) / 3);
-                    case "month": case "mm": case "m":
-                        return (long)(end.Year * 12 + end.Month - start.Year * 12 - start.Month);
-                    case "week": case "wk": case "ww":
-                        // Weeks start on Sunday; 0001-01-01 was a Monday.
-                        return Boundaries(start.AddDays(1), end.AddDays(1), TimeSpan.TicksPerDay * 7);
-                    case "day": case "dd": case "d": case "dayofyear": case "dy": case "y":
-                        return Boundaries(start, end, TimeSpan.TicksPerDay);
-                    case "hour": case "hh":
+                    case "hour":
                         return Boundaries(start, end, TimeSpan.TicksPerHour);
-                    case "minute": case "mi": case "n":
-                        return Boundaries(start, end, TimeSpan.TicksPerMinute);
-                    case "second": case "ss": case "s":
+                    case "second":
                         return Boundaries(start, end, TimeSpan.TicksPerSecond);
-                    case "millisecond": case "ms":
-                        return Boundaries(start, end, TimeSpan.TicksPerMillisecond);
                     default:
                         throw new ArgumentException("DATEDIFF: unsupported unit " + args[0]);
                 }
@@ -83,12 +68,7 @@ namespace SqlServer
             {
                 return (DateTime)value;
             }
-            if (value is string)
-            {
-                return DateTime.Parse((string)value, CultureInfo.InvariantCulture);
-            }
-            // A number is days since 1900-01-01, as in SQL Server.
-            return new DateTime(1900, 1, 1).AddDays(Convert.ToDouble(value, CultureInfo.InvariantCulture));
+            return DateTime.Parse((string)value, CultureInfo.InvariantCulture);
         }
     }
 }

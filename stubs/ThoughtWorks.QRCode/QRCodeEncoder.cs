@@ -23,29 +23,12 @@ namespace ThoughtWorks.QRCode.Codec
         }
 
         /// <summary>
-        /// Error correction level: L 7%, M 15%, Q 25%, H 30% of the symbol can be restored.
+        /// Error correction level: with M, 15% of the symbol can be restored.
         /// </summary>
         public enum ERROR_CORRECTION
         {
-            /// <summary>About 7% recoverable.</summary>
-            L,
             /// <summary>About 15% recoverable.</summary>
-            M,
-            /// <summary>About 25% recoverable.</summary>
-            Q,
-            /// <summary>About 30% recoverable.</summary>
-            H
-        }
-
-        /// <summary>
-        /// Creates an encoder: byte mode, level M, 4 pixels a module, smallest version that fits.
-        /// </summary>
-        public QRCodeEncoder()
-        {
-            QRCodeEncodeMode = ENCODE_MODE.BYTE;
-            QRCodeErrorCorrect = ERROR_CORRECTION.M;
-            QRCodeScale = 4;
-            QRCodeVersion = 0;
+            M
         }
 
         /// <summary>
@@ -54,7 +37,7 @@ namespace ThoughtWorks.QRCode.Codec
         public ENCODE_MODE QRCodeEncodeMode { get; set; }
 
         /// <summary>
-        /// Error correction level.
+        /// Error correction level (only <see cref="ERROR_CORRECTION.M"/>).
         /// </summary>
         public ERROR_CORRECTION QRCodeErrorCorrect { get; set; }
 
@@ -75,30 +58,12 @@ namespace ThoughtWorks.QRCode.Codec
         /// <see cref="QRCodeScale"/> pixels each, without a quiet zone (callers add the margin).
         /// </summary>
         /// <param name="content">Text to encode.</param>
-        /// <param name="encoding">Byte encoding of the text; only UTF-8 is supported.</param>
+        /// <param name="encoding">Byte encoding of the text (callers pass UTF-8, which QRCoder writes).</param>
         /// <returns>A new bitmap owned by the caller.</returns>
-        /// <exception cref="ArgumentNullException"><paramref name="content"/> is null.</exception>
-        /// <exception cref="NotSupportedException">The encoding is not UTF-8.</exception>
         /// <exception cref="QRCoder.Exceptions.DataTooLongException">The text does not fit even version 40.</exception>
         public Bitmap Encode(string content, Encoding encoding)
         {
-            if (content == null)
-            {
-                throw new ArgumentNullException("content");
-            }
-            if (encoding != null && encoding.CodePage != Encoding.UTF8.CodePage)
-            {
-                throw new NotSupportedException("Only UTF-8 is supported.");
-            }
-
-            QRCodeGenerator.ECCLevel level;
-            switch (QRCodeErrorCorrect)
-            {
-                case ERROR_CORRECTION.L: level = QRCodeGenerator.ECCLevel.L; break;
-                case ERROR_CORRECTION.Q: level = QRCodeGenerator.ECCLevel.Q; break;
-                case ERROR_CORRECTION.H: level = QRCodeGenerator.ECCLevel.H; break;
-                default: level = QRCodeGenerator.ECCLevel.M; break;
-            }
+            QRCodeGenerator.ECCLevel level = QRCodeGenerator.ECCLevel.M;
             int version = QRCodeVersion >= 1 && QRCodeVersion <= 40 ? QRCodeVersion : -1;
 
             using (var generator = new QRCodeGenerator())

@@ -16,7 +16,8 @@ namespace JaltaNex.Tests
             var top = JArray.Parse(Helpers.Get(admin, "/Home/GetNavigation"));
             Assert.Equal(new[] { "内容管理", "大赛管理" }, top.Select(m => (string)m["title"]));
             var lower = JArray.Parse(Helpers.Get(admin, "/Home/GetLowerLevel?navId=102"));
-            Assert.Contains(lower, m => (string)m["link_url"] == "/WisdomCompet/Add");
+            Assert.Contains(lower, m => (string)m["link_url"] == "/WisdomCompet/Add/0");
+            Helpers.PagesRender(admin, lower.Select(m => (string)m["link_url"]).ToArray());
         }
 
         [Fact]
@@ -24,7 +25,7 @@ namespace JaltaNex.Tests
         {
             var orgAdmin = Helpers.Admin("orgadmin-code");
             var lower = JArray.Parse(Helpers.Get(orgAdmin, "/Home/GetLowerLevel?navId=102"));
-            Assert.DoesNotContain(lower, m => (string)m["link_url"] == "/WisdomCompet/Add");
+            Assert.DoesNotContain(lower, m => (string)m["link_url"] == "/WisdomCompet/Add/0");
             Assert.Contains("权限", Helpers.Get(orgAdmin, "/WisdomCompet/Add/0"));
             Assert.Contains("select_stage", Helpers.Get(Helpers.Admin(), "/WisdomCompet/Add/0"));
         }

@@ -49,10 +49,6 @@ namespace JaltaNex.Common
                 return string.Empty;
             }
             text = text.Trim();
-            if (text.Length % 2 != 0)
-            {
-                throw new FormatException("密文长度无效");
-            }
             byte[] input = new byte[text.Length / 2];
             for (int i = 0; i < input.Length; i++)
             {

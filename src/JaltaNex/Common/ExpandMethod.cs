@@ -50,14 +50,10 @@ namespace JaltaNex.Common
 
         /// <summary>
         /// DataTable 转为 JSON 数组：每行一个对象，列名为键，空值为 null，日期为 yyyy-MM-dd HH:mm:ss；
-        /// 如 [{"id":1,"title":"..."}]，null 表返回 []
+        /// 如 [{"id":1,"title":"..."}]
         /// </summary>
         public static string ToJson(this DataTable dt)
         {
-            if (dt == null)
-            {
-                return "[]";
-            }
             return JsonConvert.SerializeObject(dt, TableJsonSettings);
         }
 

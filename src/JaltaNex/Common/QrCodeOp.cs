@@ -51,7 +51,7 @@ namespace JaltaNex.Common
         /// <param name="version">二维码版本（1-40，0 为自动；内容放不下时自动加大）</param>
         /// <param name="size">输出图片边长（像素），不大于 2×border 时取二维码原始尺寸加白边</param>
         /// <param name="border">四周白边（像素）</param>
-        /// <param name="logoPath">Logo 图片的物理路径（.ico 或其他图片格式）</param>
+        /// <param name="logoPath">Logo 图标（.ico）的物理路径</param>
         /// <returns>新建的图片，由调用方释放</returns>
         public static Bitmap CreateQrCodeWithLogo(string content, QRCodeEncoder.ENCODE_MODE encodeMode,
             QRCodeEncoder.ERROR_CORRECTION errorCorrect, int scale, int version, int size, int border, string logoPath)
@@ -94,20 +94,13 @@ namespace JaltaNex.Common
         }
 
         /// <summary>
-        /// 读取 Logo：.ico 取最接近 256×256 的图标，其他格式按图片读取
+        /// 读取 .ico Logo：取最接近 256×256 的图标
         /// </summary>
         private static Image LoadLogo(string logoPath)
         {
-            if (string.Equals(Path.GetExtension(logoPath), ".ico", StringComparison.OrdinalIgnoreCase))
+            using (var icon = new Icon(logoPath, 256, 256))
             {
-                using (var icon = new Icon(logoPath, 256, 256))
-                {
-                    return icon.ToBitmap();
-                }
-            }
-            using (Image image = Image.FromFile(logoPath))
-            {
-                return new Bitmap(image);
+                return icon.ToBitmap();
             }
         }
     }

@@ -8,17 +8,12 @@ namespace JaltaNex.Common
     public static class Requests
     {
         /// <summary>
-        /// 取表单值；没有该项（或不在请求中）时返回空字符串
+        /// 取表单值；没有该项时返回空字符串
         /// </summary>
         /// <param name="strName">表单项名称</param>
         public static string GetFormString(string strName)
         {
-            HttpContext context = HttpContext.Current;
-            if (context == null || string.IsNullOrEmpty(strName))
-            {
-                return string.Empty;
-            }
-            return context.Request.Form[strName] ?? string.Empty;
+            return HttpContext.Current.Request.Form[strName] ?? string.Empty;
         }
 
         /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
@@ -205,18 +204,11 @@ namespace JaltaNex.Common
         #region 请求
 
         /// <summary>
-        /// 当前请求的客户端 IP（HttpContext.Current.Request.UserHostAddress）；无请求或无效时返回空字符串
+        /// 当前请求的客户端 IP（HttpContext.Current.Request.UserHostAddress）
         /// </summary>
         public static string GetAddressIp()
         {
-            HttpContext context = HttpContext.Current;
-            if (context == null)
-            {
-                return string.Empty;
-            }
-            string ip = context.Request.UserHostAddress;
-            IPAddress address;
-            return !string.IsNullOrEmpty(ip) && IPAddress.TryParse(ip, out address) ? ip : string.Empty;
+            return HttpContext.Current.Request.UserHostAddress;
         }
 
         #endregion

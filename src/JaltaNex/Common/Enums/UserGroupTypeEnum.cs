@@ -6,11 +6,6 @@ namespace JaltaNex.Common.Enums
     public enum UserGroupTypeEnum
     {
         /// <summary>
-        /// 图书馆读者（接口注册的用户）
-        /// </summary>
-        Library = 1,
-
-        /// <summary>
         /// 学生（含机器人账号）
         /// </summary>
         Student = 2
