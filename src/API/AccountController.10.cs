@@ -23,12 +23,18 @@ namespace JaltaNex.Web.Controllers.API
                 System.IO.Directory.CreateDirectory(path);
             }
 
-            var filepath = String.Format("{0}/" + DateTime.Now.ToString("yyyyMMddhhmmss") + ".jpg", path);
-            var ms = new System.IO.MemoryStream(imgbyte);
-            var bitmap = System.Drawing.Image.FromStream(ms);
-            bitmap.Save(filepath, System.Drawing.Imaging.ImageFormat.Jpeg);
+            var filepath = String.Format("{0}/" + Guid.NewGuid().ToString("N") + ".jpg", path);
+            using (var ms = new System.IO.MemoryStream(imgbyte))
+            using (var bitmap = System.Drawing.Image.FromStream(ms))
+            {
+                bitmap.Save(filepath, System.Drawing.Imaging.ImageFormat.Jpeg);
+            }
             var item = _bll.GetModel(user_id);
-            item.avatar = filepath;
+            if (item == null)
+            {
+                ThrowException(202, "获取用户信息失败!");
+            }
+            item.avatar = "/upload/avatar/" + Path.GetFileName(filepath);
             item.update_time = DateTime.Parse(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
             if (_bll.Update(item))
             {
@@ -42,13 +48,13 @@ namespace JaltaNex.Web.Controllers.API
                     }),
                         new JProperty("param",new JObject {
                             new JProperty("user_id",user_id),
-                            new JProperty("avatar",filepath)
+                            new JProperty("avatar",item.avatar)
                     })
                      }.ToString();
             }
             else
             {
-                ErrorMessge("400", "上传头像失败!");
+                result = ErrorMessge("400", "上传头像失败!");
             }
             return result;
         }

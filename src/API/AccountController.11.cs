@@ -127,8 +127,7 @@ namespace JaltaNex.Web.Controllers.API
                     { "param", new JObject
                     {
                         {"user_id", model.user_id},
-                        {"mobile_phone", mobilePhone},
-                        {"new_password", Utils.MD5(newPassword)}
+                        {"mobile_phone", mobilePhone}
                     }}
                 }.ToString();
             }
@@ -145,7 +144,8 @@ namespace JaltaNex.Web.Controllers.API
         /// </summary>
         private void CheckParamForChanageForgotPassword()
         {
-            if (string.IsNullOrEmpty(ParamsBody.mobile_phone.ToString())) ThrowException(201, "缺少参数-{mobile_phone}");
+            if (string.IsNullOrEmpty((string)ParamsBody.mobile_phone)) ThrowException(201, "缺少参数-{mobile_phone}");
+            if (string.IsNullOrEmpty((string)ParamsBody.new_password)) ThrowException(201, "缺少参数-{new_password}");
         }
         #endregion
 

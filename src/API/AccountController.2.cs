@@ -122,7 +122,6 @@ namespace JaltaNex.Web.Controllers.API
                     new JProperty("msg", "恭喜，注册成功！"),
                     new JProperty("version", Version))), new JProperty("param", new JObject(
                 new JProperty("user_id", model.user_id),
-                new JProperty("password", model.password),
                 new JProperty("group_id", model.group_id),
                 new JProperty("email", model.email),
                 new JProperty("realName", model.real_name),

@@ -68,27 +68,27 @@ namespace JaltaNex.Web.Controllers.API
         ///     </summary>
         private void CheckParamForAddUser()
         {
-            if (string.IsNullOrEmpty(ParamsBody.password.ToString()))
+            if (string.IsNullOrEmpty((string)ParamsBody.password))
             {
                 ThrowException(201, "缺少参数-{password}");
             }
-            if (string.IsNullOrEmpty(ParamsBody.mobile_phone.ToString()))
+            if (string.IsNullOrEmpty((string)ParamsBody.mobile_phone))
             {
                 ThrowException(201, "缺少参数-{mobile_phone}");
             }
-            if (string.IsNullOrEmpty(ParamsBody.province_id.ToString()))
+            if (string.IsNullOrEmpty((string)ParamsBody.province_id))
             {
                 ThrowException(201, "缺少参数-{province_id}");
             }
-            if (string.IsNullOrEmpty(ParamsBody.city_id.ToString()))
+            if (string.IsNullOrEmpty((string)ParamsBody.city_id))
             {
                 ThrowException(201, "缺少参数-{city_id}");
             }
-            if (string.IsNullOrEmpty(ParamsBody.units.ToString()))
+            if (string.IsNullOrEmpty((string)ParamsBody.units))
             {
                 ThrowException(201, "缺少参数-{units}");
             }
-            if (string.IsNullOrEmpty(ParamsBody.compet_id.ToString()))
+            if (string.IsNullOrEmpty((string)ParamsBody.compet_id))
             {
                 ThrowException(201, "缺少参数-{compet_id}");
             }

@@ -39,9 +39,7 @@ namespace JaltaNex.Web.Controllers.API
                     new JProperty("head", new JObject(new JProperty("code", "200"), new JProperty("msg", "恭喜，修改密码成功！"), new JProperty("version", this.Version))),
                     new JProperty("param", new JObject(
                                     new JProperty("user_id", user.user_id),
-                                    new JProperty("password", Common.Utils.MD5(oldpassword)),
-                                    new JProperty("mobile_phone", mobile_phone),
-                                    new JProperty("new_password", Common.Utils.MD5(newpassword))
+                                    new JProperty("mobile_phone", mobile_phone)
                             ))).ToString();
             }
             else

@@ -74,7 +74,7 @@ namespace JaltaNex.Web.Controllers.API
                     var robots = compet_users.Aggregate("",
                                                            (current, robotuser) => current + ("'" + robotuser.user_id + "',"));
                     robots = robots.TrimEnd(',');
-                    users = new JaltaNex.BLL.users().GetModelList(" group_id='robot' and user_id in (" + robots + ") order by add_time desc");
+                    users = robots == "" ? new List<JaltaNex.Model.users>() : new JaltaNex.BLL.users().GetModelList(" group_id='robot' and user_id in (" + robots + ") order by add_time desc");
                 }
                 else
                 {
@@ -91,6 +91,7 @@ namespace JaltaNex.Web.Controllers.API
 
 
                 //创建试卷
+                var random = new Random();
                 foreach (var robot in users)
                 {
                     var where = "";
@@ -125,7 +126,7 @@ namespace JaltaNex.Web.Controllers.API
                         var paperdetail = new JaltaNex.Model.paper_details();
                         // Picks one of the first four options at random, so each question needs at
                         // least four options.
-                        var result = JArray.Parse(tr["option"].ToString())[new Random().Next(0, 4)];
+                        var result = JArray.Parse(tr["option"].ToString())[random.Next(0, 4)];
                         paperdetail.my_answer = Convert.ToInt32(result["key"].ToString());
                         paperdetail.is_right = result["isright"].ToString() == "yes" ? 1 : 0;
                         paperdetail.question_id = Convert.ToInt64(tr["question_id"]);
@@ -148,7 +149,7 @@ namespace JaltaNex.Web.Controllers.API
                     robotpaper.paper_id = new JaltaNex.BLL.papers().Add(robotpaper);
                     var uszulu = new JaltaNex.Model.compet_details_users
                     {
-                        used_time = Math.Round(Convert.ToDecimal(new Random().Next(0, Convert.ToInt32(competdetail.test_time) * 60)), 1),
+                        used_time = Math.Round(Convert.ToDecimal(random.Next(0, Convert.ToInt32(competdetail.test_time) * 60)), 1),
                         add_time = DateTime.Now,
                         cd_id = competdetail.cd_id,
                         compet_id = compet.compet_id,

@@ -155,10 +155,13 @@ namespace JaltaNex.Web.Controllers.API
         private decimal GetScore(long cdId, List<JaltaNex.Model.paper_details> paperDetailses)
         {
             int questionNum = paperDetailses.Count;
+            if (questionNum == 0)
+            {
+                return 0;
+            }
             double score = (questionNum) * 10.0;
             // Each question is worth 10, so this is right/total*100; 7 right of 9 gives 77.78,
-            // which rounds to 78. With an empty list it is 0/0 in double, NaN, and
-            // Convert.ToDecimal throws.
+            // which rounds to 78.
             decimal rightscore = Convert.ToDecimal(paperDetailses.Count(p => p.is_right == 1) * 10.0 / score * 100.0);
             // Math.Round on decimal uses banker's rounding by default, so 62.5 becomes 62.
             return Math.Round(rightscore, 0); ;

@@ -39,7 +39,7 @@ namespace JaltaNex.Web.Controllers.API
             List<paper_details> lPaperDetails = jArray.Select(t => new paper_details
             {
                 my_answer = Convert.ToInt32(t["my_answer"].ToString()),
-                is_right = (t["is_right"].ToString() == "true") ? 1 : 0,
+                is_right = (t["is_right"].ToString().ToLower() == "true") ? 1 : 0,
                 question_id = Convert.ToInt64(t["question_id"].ToString()),
                 paper_id = 0
             }).ToList();
@@ -103,11 +103,11 @@ namespace JaltaNex.Web.Controllers.API
                             times = (times + 1)
                         };
                         _bCompetDetailsUsers.Add(model);
-                        foreach (paper_details current in lPaperDetails)
-                        {
-                            current.paper_id = papers.paper_id;
-                            _bPaperDetails.Add(current);
-                        }
+                    }
+                    foreach (paper_details current in lPaperDetails)
+                    {
+                        current.paper_id = papers.paper_id;
+                        _bPaperDetails.Add(current);
                     }
 
                     #endregion

@@ -29,6 +29,10 @@ namespace JaltaNex.Web.Controllers.API
             string realName = ParamsBody.real_name.ToString();
             Model.compet_details details = _bCompetDetails.GetModel(Convert.ToInt64(cd_id));
             Model.compet competModel = _bCompet.GetModel(long.Parse(compet_id));
+            if (competModel == null)
+            {
+                ThrowException(202, "获取大赛信息失败!");
+            }
           
             List<Model.compet_details> listDetails = new List<Model.compet_details>();
 

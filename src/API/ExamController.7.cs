@@ -48,6 +48,7 @@ namespace JaltaNex.Web.Controllers.API
                    where = " 1=1 ";
                }
 
+               string done = "";
                //判断如果该用户有试卷，以前做过的试题不再做；
                if (cdu.Count > 0)
                {
@@ -61,7 +62,8 @@ namespace JaltaNex.Web.Controllers.API
                    if (tags != "东莞图书馆")
                    {
                        //这里为了大赛方便 修改的 一种后门方式 所以在这里做硬编码 该标签的比赛，可以修改之前做过的题目
-                       where += " and q.question_id not in (" + (question_ids.TrimEnd(',')) + ")";
+                       done = " and q.question_id not in (" + question_ids + "0)";
+                       where += done;
                    }
 
 
@@ -75,7 +77,8 @@ namespace JaltaNex.Web.Controllers.API
                if (rows < model.question_amount)
                {
                    BLL.questions par1 = new BLL.questions();
-                   DataTable questions1 = par1.GetListOfQuestionsAndAnswer(System.Convert.ToInt32(modelList[0].question_amount) - (questions.Rows.Count), " status=6 ", " NEWID()").Tables[0];
+                   string picked = questions.Rows.Cast<DataRow>().Aggregate("", (current, dr) => current + (dr["question_id"] + ","));
+                   DataTable questions1 = par1.GetListOfQuestionsAndAnswer(System.Convert.ToInt32(modelList[0].question_amount) - (questions.Rows.Count), " status=6 " + done + " and q.question_id not in (" + picked + "0)", " NEWID()").Tables[0];
                    foreach (DataRow dataRow in questions1.Rows)
                    {
                        questions.ImportRow(dataRow);

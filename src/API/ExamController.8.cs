@@ -37,6 +37,10 @@ namespace JaltaNex.Web.Controllers.API
             String CdId = ((dynamic)ParamsBody).cd_id.ToString();
             compet c = new BLL.compet().GetModel(Convert.ToInt32(CompetId));
             compet_details cDetails = new BLL.compet_details().GetModel(Convert.ToInt32(CdId));
+            if (c == null || cDetails == null)
+            {
+                return bResult.ToString();
+            }
             DataTable dt = new BLL.compet_details_users().GetUserDetailList(Convert.ToInt32(CompetId), cDetails.exam_type, "").Tables[0];
             if (dt.Rows.Count < c.max_persons && c.max_persons !=null )
             {

@@ -270,7 +270,7 @@ namespace JaltaNex.Web.Controllers.API
                  new JProperty("is_start", start),//0比赛还没开始，1可以考试，2比赛结束
                  new JProperty("pass", pass),//通过的考试信息
                  new JProperty("takenum", takenum),//通过的考试信息
-                 new JProperty("tnum", same),
+                 new JProperty("tnum", tnum),
                  new JProperty("people", competDetailsUsersList1.Count(m => m.cd_id == cd.cd_id && m.score >= (decimal)0))//报名人数
                  ));
 

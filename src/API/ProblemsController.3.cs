@@ -45,14 +45,14 @@ namespace JaltaNex.Web.Controllers.API
             {
                 ThrowException(201, "格式错误-{types}");
             }
-            // The pattern is the ProblemTypeEnum member names joined by "|", built again on every
-            // call.
+            // The pattern is the whole value as one of the ProblemTypeEnum member names joined by
+            // "|", built again on every call.
             r1 = new Regex
                 (
-                    Enum.GetValues(typeof(ProblemTypeEnum))
+                    "^(" + Enum.GetValues(typeof(ProblemTypeEnum))
                         .Cast<object>()
                         .Aggregate(string.Empty, (current, obj) => current + obj + "|")
-                        .TrimEnd('|')
+                        .TrimEnd('|') + ")$"
                 );
             if (r1.IsMatch(ParamsBody.type_enum.ToString()) == false)
             {
@@ -103,7 +103,7 @@ namespace JaltaNex.Web.Controllers.API
             }
             r1 = new Regex
                 (
-                    "true|false"
+                    "^(true|false)$"
                 );
             if (r1.IsMatch(ParamsBody.is_random.ToString()) == false)
             {

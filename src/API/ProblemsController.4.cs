@@ -108,6 +108,11 @@ namespace JaltaNex.Web.Controllers.API
                     {
                         users = userslist[0];
                     }
+                    else
+                    {
+                        // Neither: the file keeps its stored user_id, with no name.
+                        users = new JaltaNex.Model.users { user_id = model.user_id };
+                    }
                 }
                 List<JaltaNex.Model.compet_details_users> modec = new JaltaNex.BLL.compet_details_users().GetModelList(" file_id=" + model.file_id + "");
                 // Files with no compet_details_users row are left out of the result entirely.
@@ -115,8 +120,8 @@ namespace JaltaNex.Web.Controllers.API
                 {
                     // Only the first matching row supplies the rank and cd_id.
                     int? rank = modec[0].rank;
-                    var modeccd = new JaltaNex.BLL.compet_details().GetModelList(" cd_id=" + modec[0].cd_id + "")[0];
-                    string examtype = modeccd.exam_type;
+                    var modeccd = new JaltaNex.BLL.compet_details().GetModelList(" cd_id=" + modec[0].cd_id + "").FirstOrDefault();
+                    string examtype = modeccd?.exam_type;
                     if (string.IsNullOrEmpty(users.real_name))
                     {
                         // The display name falls back to the mobile phone when real_name is empty.

@@ -78,6 +78,10 @@ namespace JaltaNex.Web.Controllers.Admin
                 if (row != null)
                 {
                     arr = new object[row.LastCellNum];
+                    while (dt.Columns.Count < arr.Length)
+                    {
+                        dt.Columns.Add("COL_" + dt.Columns.Count);
+                    }
                     for (int j = row.FirstCellNum; j < row.LastCellNum; j++)
                     {
                         if (row.GetCell(j) != null)
@@ -234,7 +238,7 @@ namespace JaltaNex.Web.Controllers.Admin
                     }
 
                     //保存
-                    using (fs = global::System.IO.File.OpenWrite("D:/myxls.xls"))
+                    using (fs = global::System.IO.File.Create("D:/myxls.xls"))
                     {
                         workbook.Write(fs);//向打开的这个xls文件中写入Sheet表并保存。
                         success = true;

@@ -20,7 +20,9 @@ namespace JaltaNex.Tests
         {
             string user = Helpers.Unique("9");
             phone = Helpers.Phone();
-            Assert.Equal("200", (string)Helpers.Register(user, phone, Contest.Value.Item2)["head"]["code"]);
+            var answer = Helpers.Register(user, phone, Contest.Value.Item2);
+            Assert.Equal("200", (string)answer["head"]["code"]);
+            Assert.Null(answer["param"]["password"]);
             return user;
         }
 
@@ -120,8 +122,9 @@ namespace JaltaNex.Tests
             var answer = Call("co.users.avatar", new JObject { { "user_id", user }, { "avatar", base64 } });
             Assert.Equal("200", (string)answer["head"]["code"]);
             string path = (string)answer["param"]["avatar"];
+            Assert.StartsWith("/upload/avatar/", path);
             Assert.Equal(path, SiteFixture.Rows("select avatar from users where user_id=@p0", user)[0]["avatar"]);
-            using (var image = Image.FromFile(path))
+            using (var image = Image.FromStream(new MemoryStream(SiteFixture.Client().GetByteArrayAsync(path).Result)))
                 Assert.Equal(System.Drawing.Imaging.ImageFormat.Jpeg, image.RawFormat);
         }
 

@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using NPOI.HSSF.UserModel;
@@ -45,7 +47,7 @@ namespace JaltaNex.Tests
             long competId = Helpers.Competition(_admin, title, new[] { 1, 2 });
             Func<string[]> stages = () => SiteFixture.Rows("select exam_type from compet_details where compet_id=@p0 order by exam_type", competId).Select(r => (string)r["exam_type"]).ToArray();
             Assert.Equal(new[] { "1", "2" }, stages());
-            Action<string, string> edit = (select, newTitle) =>
+            Action<string, string, string> edit = (select, newTitle, coverName) =>
             {
                 var form = new MultipartFormDataContent();
                 Action<string, string> add = (n, v) => form.Add(new StringContent(v, Encoding.UTF8), n);
@@ -56,19 +58,23 @@ namespace JaltaNex.Tests
                 foreach (var f in new[] { "item.quantity", "item.question_amount", "item.test_time", "item.join_time", "item.rank_num" }) add(f, "5,5,5,5");
                 add("item.unit", "Rate,Rate,Rate,Rate"); add("item.tags", ",,,");
                 var cover = new ByteArrayContent(new byte[] { 1, 2, 3 });
-                form.Add(cover, "cover", "cover.jpg");
+                form.Add(cover, "cover", coverName);
                 _admin.PostAsync("/WisdomCompet/Add/" + competId, form).Result.EnsureSuccessStatusCode();
             };
-            edit("1,2,3", title + "改");
+            edit("1,2,3", title + "改", "cover.jpg");
             Assert.Equal(new[] { "1", "2", "3" }, stages());
             var compet = SiteFixture.Rows("select title, max_persons, contents, cover from compet where compet_id=@p0", competId).Single();
             Assert.Equal(title + "改", compet["title"]);
             Assert.Equal("<p>说明</p>", compet["contents"]);
             Assert.True(File.Exists(Path.Combine(SiteFixture.Root, "src") + (string)compet["cover"]));
             Assert.Equal("Rate", SiteFixture.Rows("select unit from compet_details where compet_id=@p0 and exam_type='1'", competId)[0]["unit"]);
-            edit("1", title);
+            edit("1,2,4", title + "改", "cover.aspx");
+            Assert.Equal(new[] { "1", "2", "4" }, stages());
+            Assert.Equal(compet["cover"], SiteFixture.Rows("select cover from compet where compet_id=@p0", competId).Single()["cover"]);
+            Assert.Empty(Directory.GetFiles(Path.Combine(SiteFixture.Root, "src", "Upload"), "*.aspx", SearchOption.AllDirectories));
+            edit("1", title, "cover.jpg");
             Assert.Equal(new[] { "1" }, stages());
-            Assert.Equal(new object[] { "Add", "Edit", "Edit" }, SiteFixture.Rows("select action from cy_compet_log where compet_id=@p0 order by id", competId).Select(r => r["action"]));
+            Assert.Equal(new object[] { "Add", "Edit", "Edit", "Edit" }, SiteFixture.Rows("select action from cy_compet_log where compet_id=@p0 order by id", competId).Select(r => r["action"]));
         }
 
         [Fact]
@@ -84,7 +90,7 @@ namespace JaltaNex.Tests
             Helpers.Get(_admin, "/WisdomCompet/Cancle?id=" + competId + "&state=0");
             Assert.Equal("1", Helpers.Get(_admin, "/WisdomCompet/Delete?id=" + competId));
             Assert.Empty(SiteFixture.Rows("select * from compet where compet_id=@p0", competId));
-            Assert.Equal(new object[] { "Add", "Delete", "Cancle", "Cancle", "Cancle", "Delete" }, SiteFixture.Rows("select action from cy_compet_log where compet_id=@p0 order by id", competId).Select(r => r["action"]));
+            Assert.Equal(new object[] { "Add", "Cancle", "Cancle", "Cancle", "Delete" }, SiteFixture.Rows("select action from cy_compet_log where compet_id=@p0 order by id", competId).Select(r => r["action"]));
         }
 
         [Fact]
@@ -96,6 +102,7 @@ namespace JaltaNex.Tests
             Assert.Contains(List("/WisdomCompet/Getstages?competId=0"), s => (string)s["text"] == "决赛");
             long competId = Helpers.Competition(_admin, Helpers.Unique("表单赛"), new[] { 2, 4 });
             Assert.Equal(new[] { "复赛", "决赛" }, List("/WisdomCompet/Megagame?competId=" + competId).Select(s => (string)s["text"]));
+            Assert.Contains("编辑大赛", Helpers.Post(_admin, "/WisdomCompet/GetCdlist/" + competId, "userGroupName", "1001"));
             Assert.Equal(3, List("/WisdomCompet/AdmitUnit").Count);
             Assert.Contains(List("/WisdomCompet/RegionType"), r => (int)r["value"] == 0);
             Assert.Equal("\"1\"", Helpers.Post(_admin, "/WisdomCompet/GetUserGroup", "userGroupName", "1001"));
@@ -180,9 +187,20 @@ namespace JaltaNex.Tests
             long id = SiteFixture.Sql("insert into sys_log(action_type,admin_id,description,login_ip,add_time) values('Edit','sysadmin','编辑了东西','127.0.0.1','2026-01-01 00:00:00')");
             var entry = List("/SysLog/GetSysLog").Single(l => (long)l["id"] == id);
             Assert.Equal("编辑", (string)entry["action_type"]);
-            Assert.Equal(1, (int)JObject.Parse(Helpers.Get(_admin, "/SysLog/AllDelele?ids=" + id))["Succsee"]);
+            // Deleted from another loopback address: the new log entry records the client's address.
+            var cookies = new CookieContainer();
+            SiteFixture.Client(cookies).GetAsync("/Home/CheckLogin?ACode=sysadmin-code").Result.EnsureSuccessStatusCode();
+            string answer;
+            using (var tcp = new TcpClient(new IPEndPoint(IPAddress.Parse("127.0.0.2"), 0)))
+            {
+                tcp.Connect("127.0.0.1", 8080);
+                byte[] request = Encoding.ASCII.GetBytes("GET /SysLog/AllDelele?ids=" + id + " HTTP/1.0\r\nHost: 127.0.0.1\r\nCookie: " + cookies.GetCookieHeader(new Uri(SiteFixture.Site)) + "\r\n\r\n");
+                tcp.GetStream().Write(request, 0, request.Length);
+                answer = new StreamReader(tcp.GetStream()).ReadToEnd();
+            }
+            Assert.Equal(1, (int)JObject.Parse(answer.Substring(answer.IndexOf("\r\n\r\n") + 4))["Succsee"]);
             Assert.Empty(SiteFixture.Rows("select * from sys_log where id=@p0", id));
-            Assert.Contains(List("/SysLog/GetSysLog"), l => (string)l["description"] == "sysadmin删除了系统日志");
+            Assert.Contains(List("/SysLog/GetSysLog"), l => (string)l["description"] == "sysadmin删除了系统日志" && (string)l["login_ip"] == "127.0.0.2");
         }
 
         [Fact]

@@ -17,7 +17,8 @@ namespace JaltaNex.Tests
         public void ContentPagesRender()
         {
             Helpers.PagesRender(_admin, "/Category/Index", "/Category/List", "/Category/Add", "/Category/Edit/tiku", "/Stage/Add", "/Stage/List", "/Stage/Recycle",
-                "/Questions/Add", "/Questions/List", "/Questions/Count", "/Questions/Log", "/Import/ImportQuestion");
+                "/Questions/Add", "/Questions/List", "/Questions/Count", "/Questions/Log", "/Import/ImportQuestion", "/Questions/Index?quId=0");
+            Assert.Equal(404, (int)_admin.GetAsync("/Questions/Index?quId=999999").Result.StatusCode);
         }
 
         [Fact]
@@ -92,7 +93,9 @@ namespace JaltaNex.Tests
         public void QuestionsAreAddedEditedAuditedAndDeleted()
         {
             string text = Helpers.Unique("编辑题");
-            long id = Helpers.Question(_admin, text);
+            SiteFixture.Sql("insert into question_option(question_id,[option]) values(0,'[]')");
+            long id = Helpers.Question(_admin, text, first: "引\"号\\\n行");
+            Assert.Equal("引\"号\\\n行", (string)JArray.Parse((string)SiteFixture.Rows("select [option] from question_option where question_id=@p0", id)[0]["option"])[0]["value"]);
             var listed = JArray.Parse(Helpers.Get(_admin, "/Questions/QquestionsData")).Single(q => (long)q["question_id"] == id);
             Assert.Equal("文学", (string)listed["type_title"]);
             Assert.Contains(text, Helpers.Get(_admin, "/Questions/Index?quId=" + id));
@@ -100,7 +103,7 @@ namespace JaltaNex.Tests
             Assert.Contains(text, edit);
             long optionId = Convert.ToInt64(SiteFixture.Rows("select id from question_option where question_id=@p0", id)[0]["id"]);
             Helpers.Post(_admin, "/Questions/Eidts", "question", text + "改", "type_id", "2", "read_level", "2", "score", "10", "link_url", "", "tags", "t", "price", "0",
-                "star_level", "3", "type_enum", "是非题", "question_id", id.ToString(), "opid", optionId.ToString(), "question_options", "1", "txt_options_1", "对", "txt_options_2", "错",
+                "star_level", "3", "type_enum", "是非题", "question_id", id.ToString(), "opid", optionId.ToString(), "question_options", "1", "txt_options_1", "\"对\"", "txt_options_2", "错",
                 "category_id", "tiku", "hits", "0", "status", "6", "exercises", "1", "issue_time", "2026-01-01 00:00:00", "add_time", "2026-01-01 00:00:00");
             var row = SiteFixture.Rows("select q.question, q.type_id, q.status, q.letter, o.[option] from questions q join question_option o on o.question_id=q.question_id where q.question_id=@p0", id).Single();
             Assert.Equal(text + "改", row["question"]);
@@ -108,6 +111,7 @@ namespace JaltaNex.Tests
             Assert.Equal(1L, Convert.ToInt64(row["status"]));
             Assert.Equal("B", row["letter"]);
             Assert.Equal("yes", (string)JArray.Parse((string)row["option"])[0]["isright"]);
+            Assert.Equal("\"对\"", (string)JArray.Parse((string)row["option"])[0]["value"]);
             Assert.Equal("1", Helpers.Post(_admin, "/Questions/SetAuditStatic", "question_id", id.ToString(), "txt_audit", "6"));
             long other = Helpers.Question(_admin, Helpers.Unique("审核题"));
             Assert.Equal("0", Helpers.Post(_admin, "/Questions/AuditList", "guIds", id + "," + other + ","));
@@ -116,6 +120,7 @@ namespace JaltaNex.Tests
             Assert.Equal("0", Helpers.Post(_admin, "/Questions/DeleteList", "guIds", other + ","));
             Assert.Empty(SiteFixture.Rows("select * from questions where question_id in (@p0,@p1)", id, other));
             Assert.Empty(SiteFixture.Rows("select * from question_option where question_id in (@p0,@p1)", id, other));
+            Assert.Equal(2, SiteFixture.Rows("select id from question_log where action='Delete' and question_id in (@p0,@p1)", id.ToString(), other.ToString()).Count);
         }
 
         [Fact]
@@ -134,10 +139,12 @@ namespace JaltaNex.Tests
             Helpers.Question(_admin, text);
             var entry = JArray.Parse(Helpers.Get(_admin, "/Questions/GetLogList")).Single(l => ((string)l["description"]).Contains(text));
             Assert.Equal("添加", (string)entry["action"]);
-            Assert.Equal("1", Helpers.Get(_admin, "/Questions/Deletelog?id=" + (long)entry["id"]));
+            Assert.NotEqual("1", Helpers.Get(_admin, "/Questions/Deletelog?id=" + (long)entry["id"]));
+            Assert.Single(SiteFixture.Rows("select * from question_log where id=@p0", (long)entry["id"]));
+            Assert.Equal("1", Helpers.Post(_admin, "/Questions/Deletelog", "id", ((long)entry["id"]).ToString()));
             long a = SiteFixture.Sql("insert into question_log(question_id,action,description,user_id,group_id,add_time) values('1','Edit','x','sysadmin','','2026-01-01 00:00:00')");
             long b = SiteFixture.Sql("insert into question_log(question_id,action,description,user_id,group_id,add_time) values('1','Edit','y','sysadmin','','2026-01-01 00:00:00')");
-            Assert.Equal(2, (int)JObject.Parse(Helpers.Get(_admin, "/Questions/DeleteAllLog?ids=" + a + "," + b + ","))["Success"]);
+            Assert.Equal(2, (int)JObject.Parse(Helpers.Post(_admin, "/Questions/DeleteAllLog", "ids", a + "," + b + ","))["Success"]);
             Assert.Empty(SiteFixture.Rows("select * from question_log where id in (@p0,@p1,@p2)", (long)entry["id"], a, b));
         }
 
@@ -152,12 +159,13 @@ namespace JaltaNex.Tests
                 new[] { "题干", "类型", "题型", "相关标签", "难度", "习题显示", "答案(用|符号隔开)", "正确答案" },
                 new[] { "长城在哪个国家", "历史", "选择题", tag, "简单", "是", "中国|日本|美国|英国", "中国" },
                 new[] { "要删掉的题", "国学", "是非题", tag, "入门", "否", "对|错", "对" },
-                new[] { "孔子是哪国人", "国学", "选择题", tag, "专业", "否", "齐|鲁|楚|燕", "鲁" },
+                new[] { "孔子是哪国人", "国学", "选择题", tag, "专业", "否", "齐|鲁'国|楚|燕", "鲁'国" },
+                new[] { "", "国学", "是非题", tag, "入门", "否", "对|错", "对" },
             };
             for (int r = 0; r < rows.Length; r++)
             {
                 var row = sheet.CreateRow(r);
-                for (int c = 0; c < rows[r].Length; c++) row.CreateCell(c).SetCellValue(rows[r][c]);
+                for (int c = 0; c < rows[r].Length; c++) row.CreateCell(c + 1).SetCellValue(rows[r][c]);
             }
             byte[] bytes;
             using (var ms = new MemoryStream()) { workbook.Write(ms); bytes = ms.ToArray(); }
@@ -165,19 +173,20 @@ namespace JaltaNex.Tests
             upload.Add(new ByteArrayContent(bytes), "file", "questions.xlsx");
             _admin.PostAsync("/Import/ImportQuestion", upload).Result.EnsureSuccessStatusCode();
             var preview = JArray.Parse(Helpers.Get(_admin, "/Import/BindCacheData"));
-            Assert.Equal(3, preview.Count);
+            Assert.Equal(4, preview.Count);
             string removeId = (string)preview.Single(p => (string)p["question"] == "要删掉的题")["id"];
             Assert.Equal(1, (int)JObject.Parse(Helpers.Post(_admin, "/Import/RemoveData", "Querstion", removeId + ","))["Success"]);
             var saved = JObject.Parse(Helpers.Post(_admin, "/Import/SaveData"));
-            Assert.Equal(2, (int)saved["Success"]);
+            Assert.Equal(3, (int)saved["Success"]);
             var questions = SiteFixture.Rows("select q.question, q.type_id, q.star_level, q.exercises, q.status, q.letter, o.[option] from questions q join question_option o on o.question_id=q.question_id where q.tags=@p0 order by q.question_id", tag);
-            Assert.Equal(new object[] { "长城在哪个国家", "孔子是哪国人" }, questions.Select(q => q["question"]));
+            Assert.Equal(new object[] { "长城在哪个国家", "孔子是哪国人", "" }, questions.Select(q => q["question"]));
             Assert.Equal(2L, Convert.ToInt64(questions[0]["star_level"]));
             Assert.Equal(1L, Convert.ToInt64(questions[0]["exercises"]));
             Assert.Equal(6L, Convert.ToInt64(questions[1]["status"]));
             Assert.Equal("K", questions[1]["letter"]);
             var options = JArray.Parse((string)questions[1]["option"]);
             Assert.Equal(new[] { "no", "yes", "no", "no" }, options.Select(o => (string)o["isright"]));
+            Assert.Equal("鲁'国", (string)options[1]["value"]);
         }
     }
 }

@@ -27,6 +27,7 @@ namespace JaltaNex.Tests
             var lower = JArray.Parse(Helpers.Get(orgAdmin, "/Home/GetLowerLevel?navId=102"));
             Assert.DoesNotContain(lower, m => (string)m["link_url"] == "/WisdomCompet/Add/0");
             Assert.Contains("权限", Helpers.Get(orgAdmin, "/WisdomCompet/Add/0"));
+            Assert.Contains("权限", Helpers.Post(orgAdmin, "/WisdomCompet/Add/0", "title", "无权添加"));
             Assert.Contains("select_stage", Helpers.Get(Helpers.Admin(), "/WisdomCompet/Add/0"));
         }
 

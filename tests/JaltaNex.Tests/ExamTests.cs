@@ -46,10 +46,11 @@ namespace JaltaNex.Tests
         }
 
         /// <summary>Submits an answer sheet for stage 1 with the given questions, the first `right` of them right.</summary>
-        private static JObject Submit(string user, long[] questions, int right, decimal usedTime)
+        private static JObject Submit(string user, long[] questions, int right, decimal usedTime, long competId = 0)
         {
-            var sheet = new JArray(questions.Select((q, i) => new JObject { { "question_id", q.ToString() }, { "my_answer", i < right ? "2" : "1" }, { "is_right", i < right ? "true" : "false" } }));
-            return Call("co.compet.subpaper", new JObject { { "compet_id", Contest.Value.CompetId.ToString() }, { "cd_id", Helpers.Stage(Contest.Value.CompetId, 1).ToString() }, { "user_id", user },
+            competId = competId == 0 ? Contest.Value.CompetId : competId;
+            var sheet = new JArray(questions.Select((q, i) => new JObject { { "question_id", q.ToString() }, { "my_answer", i < right ? "2" : "1" }, { "is_right", i < right } }));
+            return Call("co.compet.subpaper", new JObject { { "compet_id", competId.ToString() }, { "cd_id", Helpers.Stage(competId, 1).ToString() }, { "user_id", user },
                 { "used_time", usedTime.ToString() }, { "begin_time", "2026-12-01 10:00:00" }, { "end_time", "2026-12-01 10:05:00" }, { "paper_answer", sheet.ToString() } });
         }
 
@@ -80,6 +81,22 @@ namespace JaltaNex.Tests
         }
 
         [Fact]
+        public void ExamListTopsUpWithoutRepeatsOrAnsweredQuestions()
+        {
+            var admin = Helpers.Admin();
+            Assert.NotNull(Contest.Value); // two tagged questions among the published ones
+            int all = SiteFixture.Rows("select question_id from questions where status=6").Count;
+            long competId = Helpers.Competition(admin, Helpers.Unique("补题赛"), new[] { 1 }, all);
+            string user = Helpers.Unique("9");
+            Helpers.Register(user, Helpers.Phone(), Helpers.DesId(admin, competId));
+            Func<long[]> draw = () => Call("co.compet.examlist", new JObject { { "compet_id", competId.ToString() }, { "exam_type", "1" }, { "user_id", user }, { "tags", Contest.Value.Tag } })["param"]["qlist"].Select(q => (long)q["question_id"]).ToArray();
+            long[] first = draw();
+            Assert.Equal(all, first.Distinct().Count());
+            Submit(user, first, 1, 100, competId);
+            Assert.Empty(draw());
+        }
+
+        [Fact]
         public void SubPaperScoresCountsAttemptsAndStopsAtTheLimit()
         {
             string user = NewUser();
@@ -94,6 +111,7 @@ namespace JaltaNex.Tests
             var row = SiteFixture.Rows("select score, times from compet_details_users where user_id=@p0 and score>=0", user).Single();
             Assert.Equal(50m, Convert.ToDecimal(row["score"]));
             Assert.Equal(3L, Convert.ToInt64(row["times"]));
+            Assert.Equal(12, SiteFixture.Rows("select d.id from paper_details d join papers p on p.paper_id=d.paper_id where p.user_id=@p0", user).Count);
             var refused = Submit(user, questions, 4, 100);
             Assert.Equal("202", (string)refused["head"]["code"]);
         }

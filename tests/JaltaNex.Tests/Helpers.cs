@@ -73,11 +73,11 @@ namespace JaltaNex.Tests
         }
 
         /// <summary>Adds a question with four options (the second right) through the admin form and publishes it.</summary>
-        public static long Question(HttpClient admin, string text, string type = "1", string tags = "")
+        public static long Question(HttpClient admin, string text, string type = "1", string tags = "", string first = "甲")
         {
             Post(admin, "/Questions/Add", "txt_question", text, "sel_type", type, "sel_read_level", "1", "txt_score", "10", "txt_link_url", "",
                 "txt_tags", tags, "txt_price", "0", "sel_star_level", "1", "sel_type_enum", "选择题", "question_options", "2",
-                "txt_options_1", "甲", "txt_options_2", "乙", "txt_options_3", "丙", "txt_options_4", "丁");
+                "txt_options_1", first, "txt_options_2", "乙", "txt_options_3", "丙", "txt_options_4", "丁");
             long id = Convert.ToInt64(SiteFixture.Rows("select question_id from questions where question=@p0", text)[0]["question_id"]);
             Post(admin, "/Questions/SetAuditStatic", "question_id", id.ToString(), "txt_audit", "6");
             return id;

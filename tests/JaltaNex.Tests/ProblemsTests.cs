@@ -94,6 +94,10 @@ namespace JaltaNex.Tests
             Assert.Equal("作者", (string)file["real_name"]);
             Assert.Equal(2, (int)file["ranks"]);
             Assert.Equal("1", (string)file["examtype"]);
+            long cdId = Helpers.Stage(work.Item1, 1);
+            long orphan = SiteFixture.Sql("insert into files(compet_id,cd_id,user_id,name,hits,add_time) values(@p0,@p1,'nobody','无主作品',0,@p2)", work.Item1, cdId, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+            SiteFixture.Sql("insert into compet_details_users(user_id,compet_id,cd_id,is_win,score,rank,file_id,paper_id,used_time,times) values('nobody',@p0,@p1,0,0,3,@p2,0,0,1)", work.Item1, cdId, orphan);
+            Assert.Equal("nobody", (string)Files(work.Item1).Single(f => (long)f["file_id"] == orphan)["user_id"]);
         }
 
         [Fact]

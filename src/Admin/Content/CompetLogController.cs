@@ -43,7 +43,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
         {
             ids = ids.TrimEnd(',');
             int  success = 0;
-            string[] bb = ids.Split(',');
+            string[] bb = ids.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             for (int i = 0; i < bb.Length; i++)
             {
                 new BLL.cy_compet_log().Delete(long.Parse(bb[i]));

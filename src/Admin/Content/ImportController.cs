@@ -113,13 +113,17 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                                 {
                                     //读取第0行的数据作为列名
                                     startRow = 1;
-                                    for (int i = firstRow.FirstCellNum; i < cellCount; i++)
+                                    for (int i = 0; i < cellCount; i++)
                                     {
                                         cell = firstRow.GetCell(i);
                                         if (cell != null && cell.StringCellValue != null)
                                         {
                                             dataColumn = new DataColumn(cell.StringCellValue);
                                             dataTable.Columns.Add(dataColumn);
+                                        }
+                                        else
+                                        {
+                                            dataTable.Columns.Add();    //没有表头的列也占一列，使列号与单元格号相同
                                         }
                                     }
                                 }
@@ -193,7 +197,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                 {
                     fs.Close();
                 }
-                return null;
+                throw;
             }
         }
         public string RemoveData()
@@ -229,7 +233,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
             if (dt != null)
             {
                 //重新加载页面缓存
-                HttpContext.Cache.Insert("importData", dt);
+                HttpContext.Cache.Insert("importData", dt, null, global::System.Web.Caching.Cache.NoAbsoluteExpiration, TimeSpan.FromSeconds(60));
 
             }
             return new JObject(new JProperty("Success", isChecked)).ToString();
@@ -258,7 +262,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                     if (dt.Rows[i]["答案(用|符号隔开)"].ToString().IndexOf('|') < 0)
                     {
                         strol += "{\"key\":'1',\"value\":'"
-                            + dt.Rows[i]["答案(用|符号隔开)"].ToString()
+                            + HttpUtility.JavaScriptStringEncode(dt.Rows[i]["答案(用|符号隔开)"].ToString())
                             + "',\"isright\":'" + "yes" + "'},";
                     }
                     else
@@ -269,12 +273,12 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                             if (res[j] == dt.Rows[i]["正确答案"].ToString())
                             {
                                 strol += "{\"key\":'" + (j + 1) + "',\"value\":'"
-                                    + res[j] + "',\"isright\":'" + "yes" + "'},";
+                                    + HttpUtility.JavaScriptStringEncode(res[j]) + "',\"isright\":'" + "yes" + "'},";
                             }
                             else
                             {
                                 strol += "{\"key\":'" + (j + 1) + "',\"value\":'"
-                                     + res[j] + "',\"isright\":'" + "no" + "'},";
+                                     + HttpUtility.JavaScriptStringEncode(res[j]) + "',\"isright\":'" + "no" + "'},";
                             }
                         }
                     }
@@ -332,7 +336,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                 {
                     model.tags = row["相关标签"].ToString();
                 }
-                model.letter = Utils.GetPinyinCode(model.question.Substring(0, 1), true).ToUpper();
+                model.letter = model.question.Length == 0 ? "" : Utils.GetPinyinCode(model.question.Substring(0, 1), true).ToUpper();
                 model.read_level = 1;
                 model.hits = 0;
                 model.price = decimal.Parse("0.00");
@@ -381,7 +385,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                     if (dataTable.Rows[i]["答案(用|符号隔开)"].ToString().IndexOf('|') < 0)
                     {
                         strol += "{\"key\":'1',\"value\":'"
-                          + dataTable.Rows[i]["答案(用|符号隔开)"].ToString()
+                          + HttpUtility.JavaScriptStringEncode(dataTable.Rows[i]["答案(用|符号隔开)"].ToString())
                           + "',\"isright\":'" + "yes" + "'},";
                     }
                     else
@@ -392,12 +396,12 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                             if (res[j] == dataTable.Rows[i]["正确答案"].ToString())
                             {
                                 strol += "{\"key\":'" + (j + 1) + "',\"value\":'"
-                                    + res[j] + "',\"isright\":'" + "yes" + "'},";
+                                    + HttpUtility.JavaScriptStringEncode(res[j]) + "',\"isright\":'" + "yes" + "'},";
                             }
                             else
                             {
                                 strol += "{\"key\":'" + (j + 1) + "',\"value\":'"
-                                     + res[j] + "',\"isright\":'" + "no" + "'},";
+                                     + HttpUtility.JavaScriptStringEncode(res[j]) + "',\"isright\":'" + "no" + "'},";
                             }
                         }
                     }

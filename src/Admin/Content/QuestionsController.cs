@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using JaltaNex.Model;
@@ -28,8 +29,12 @@ namespace JaltaNex.Web.Controllers.Admin.Content
             if (quId > 0)
             {
                 model = _questions.GetModel(quId);
+                if (model == null)
+                {
+                    return HttpNotFound();
+                }
             }
-            question_option questionOp = new BLL.question_option().GetModelList("question_id=" + model.question_id)[0];
+            question_option questionOp = new BLL.question_option().GetModelList("question_id=" + model.question_id).FirstOrDefault() ?? new question_option { option = "[]" };
 
             ViewBag.option = questionOp.option;
             ViewBag.optionId = questionOp.id;
@@ -91,22 +96,22 @@ namespace JaltaNex.Web.Controllers.Admin.Content
             if (!string.IsNullOrEmpty(fc["txt_options_1"]))
             {
                 value = optionrandom == "1" ? "yes" : "no";
-                optionvalue += "{\"key\":1,\"value\":\"" + fc["txt_options_1"] + "\",\"isright\":\"" + value + "\"},";
+                optionvalue += "{\"key\":1,\"value\":\"" + HttpUtility.JavaScriptStringEncode(fc["txt_options_1"]) + "\",\"isright\":\"" + value + "\"},";
             }
             if (!string.IsNullOrEmpty(fc["txt_options_2"]))
             {
                 value = optionrandom == "2" ? "yes" : "no";
-                optionvalue += "{\"key\":2,\"value\":\"" + fc["txt_options_2"] + "\",\"isright\":\"" + value + "\"},";
+                optionvalue += "{\"key\":2,\"value\":\"" + HttpUtility.JavaScriptStringEncode(fc["txt_options_2"]) + "\",\"isright\":\"" + value + "\"},";
             }
             if (!string.IsNullOrEmpty(fc["txt_options_3"]))
             {
                 value = optionrandom == "3" ? "yes" : "no";
-                optionvalue += "{\"key\":3,\"value\":\"" + fc["txt_options_3"] + "\",\"isright\":\"" + value + "\"},";
+                optionvalue += "{\"key\":3,\"value\":\"" + HttpUtility.JavaScriptStringEncode(fc["txt_options_3"]) + "\",\"isright\":\"" + value + "\"},";
             }
             if (!string.IsNullOrEmpty(fc["txt_options_4"]))
             {
                 value = optionrandom == "4" ? "yes" : "no";
-                optionvalue += "{\"key\":4,\"value\":\"" + fc["txt_options_4"] + "\",\"isright\":\"" + value + "\"},";
+                optionvalue += "{\"key\":4,\"value\":\"" + HttpUtility.JavaScriptStringEncode(fc["txt_options_4"]) + "\",\"isright\":\"" + value + "\"},";
             }
 
             optionvalue=optionvalue.Trim(',');
@@ -182,8 +187,12 @@ namespace JaltaNex.Web.Controllers.Admin.Content
             if (quId > 0)
             {
                 model = _questions.GetModel(quId);
+                if (model == null)
+                {
+                    return HttpNotFound();
+                }
             }
-            question_option questionOp = new BLL.question_option().GetModelList("question_id=" + model.question_id)[0];
+            question_option questionOp = new BLL.question_option().GetModelList("question_id=" + model.question_id).FirstOrDefault() ?? new question_option { option = "[]" };
 
             ViewBag.option = questionOp.option;
             ViewBag.optionId = questionOp.id;
@@ -221,22 +230,22 @@ namespace JaltaNex.Web.Controllers.Admin.Content
             if (!string.IsNullOrEmpty(fc["txt_options_1"]))
             {
                 value = optionrandom == "1" ? "yes" : "no";
-                optionvalue += "{\"key\":1,\"value\":\"" + fc["txt_options_1"] + "\",\"isright\":\"" + value + "\"},";
+                optionvalue += "{\"key\":1,\"value\":\"" + HttpUtility.JavaScriptStringEncode(fc["txt_options_1"]) + "\",\"isright\":\"" + value + "\"},";
             }
             if (!string.IsNullOrEmpty(fc["txt_options_2"]))
             {
                 value = optionrandom == "2" ? "yes" : "no";
-                optionvalue += "{\"key\":2,\"value\":\"" + fc["txt_options_2"] + "\",\"isright\":\"" + value + "\"},";
+                optionvalue += "{\"key\":2,\"value\":\"" + HttpUtility.JavaScriptStringEncode(fc["txt_options_2"]) + "\",\"isright\":\"" + value + "\"},";
             }
             if (!string.IsNullOrEmpty(fc["txt_options_3"]))
             {
                 value = optionrandom == "3" ? "yes" : "no";
-                optionvalue += "{\"key\":3,\"value\":\"" + fc["txt_options_3"] + "\",\"isright\":\"" + value + "\"},";
+                optionvalue += "{\"key\":3,\"value\":\"" + HttpUtility.JavaScriptStringEncode(fc["txt_options_3"]) + "\",\"isright\":\"" + value + "\"},";
             }
             if (!string.IsNullOrEmpty(fc["txt_options_4"]))
             {
                 value = optionrandom == "4" ? "yes" : "no";
-                optionvalue += "{\"key\":4,\"value\":\"" + fc["txt_options_4"] + "\",\"isright\":\"" + value + "\"},";
+                optionvalue += "{\"key\":4,\"value\":\"" + HttpUtility.JavaScriptStringEncode(fc["txt_options_4"]) + "\",\"isright\":\"" + value + "\"},";
             }
 
             optionvalue = optionvalue.Trim(',');
@@ -288,8 +297,8 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                 {
                     action = Common.Enums.ActionEnum.Delete.ToString(),
                     add_time = DateTime.Now,
-                    question_id = optionId.ToString(),
-                    description = userItem["AdminId"].ToString() + "删除了问题" + optionId,
+                    question_id = quId.ToString(),
+                    description = userItem["AdminId"].ToString() + "删除了问题" + quId,
                     user_id = userItem["AdminId"].ToString(),
                     group_id = userItem["OrgId"].ToString()
                 };
@@ -319,7 +328,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
         public string DeleteList(string guIds)
         {
             string[] stsArray = guIds.Trim(',').Split(',');
-            bool b = false;
+            bool b = true;
             for (int i = 0; i <= stsArray.Length-1; i++) {
                 long optionId = new BLL.question_option().GetModelList(" question_id=" + long.Parse(stsArray[i]) + "")[0].id;
                 /*插入log*/
@@ -330,14 +339,14 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                     {
                         action = Common.Enums.ActionEnum.Delete.ToString(),
                         add_time = DateTime.Now,
-                        question_id = optionId.ToString(),
-                        description = userItem["AdminId"].ToString() + "删除了问题" + optionId,
+                        question_id = stsArray[i],
+                        description = userItem["AdminId"].ToString() + "删除了问题" + stsArray[i],
                         user_id = userItem["AdminId"].ToString(),
                         group_id = userItem["OrgId"].ToString()
                     };
                     new BLL.question_log().Add(loginlogModel);
                 }
-                b= new BLL.question_option().Delete(optionId);
+                b &= new BLL.question_option().Delete(optionId);
             }
             if (b)
             {
@@ -509,6 +518,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
         /// </summary>
         /// <param name="id"></param>
         /// <returns></returns>
+        [HttpPost]
         public int Deletelog(int id)
         {
             Int32 returnresult = 0;
@@ -528,6 +538,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
         /// </summary>
         /// <param name="ids"></param>
         /// <returns></returns>
+        [HttpPost]
         public string DeleteAllLog(string ids)
         {
             string[] arr = Utils.SplitString(ids, ",");
@@ -537,8 +548,10 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                 foreach (var item in arr)
                 {
                     long thisId = long.Parse(item);
-                    new BLL.question_log().Delete(thisId);
-                    delCount++;
+                    if (new BLL.question_log().Delete(thisId))
+                    {
+                        delCount++;
+                    }
                 }
             }
             JObject jo = new JObject(new JProperty("Success", delCount));

@@ -103,6 +103,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
         }
 
         [HttpPost]
+        [AuthCheck(Action = ActionEnum.Add, NavName = "10191")]
         public ActionResult Add(FormCollection fc, Int32 id, HttpPostedFileBase cover)
         {
             string strFileName = UploadFile(cover);
@@ -154,7 +155,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                 q = 0;
                 int Count = cdate.Count - cdata.Count;
                 Dictionary<string, string> dic = new Dictionary<string, string>();
-                if (Count > 0)//如果之前的阶段大于现在阶段，所以有删除操作
+                if (Count > 0)//如果之前的阶段大于现在阶段，所以有删除操作，也可能有增加和修改
                 {
                     foreach (var item in cdate)
                     {
@@ -169,20 +170,31 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                         {
                             dic[item.ToString()] = ActionEnum.Edit.ToString();
                         }
+                        else
+                        {
+                            dic.Add(item.ToString(), ActionEnum.Add.ToString());
+                        }
                     }
                 }
-                else if (Count == 0)//添加方法入口只有一个，只可能存在修改方法
+                else if (Count == 0)//阶段数相同：修改，换了阶段时删除旧的、增加新的
                 {
                     foreach (var item in cdate)
                     {
                         if (!dic.ContainsKey(item.ToString()))
                         {
-                            dic.Add(item.ToString(), ActionEnum.Edit.ToString());
+                            dic.Add(item.ToString(), cdata.Contains(item) ? ActionEnum.Edit.ToString() : ActionEnum.Delete.ToString());
+                        }
+                    }
+                    foreach (var item in cdata)
+                    {
+                        if (!dic.ContainsKey(item.ToString()))
+                        {
+                            dic.Add(item.ToString(), ActionEnum.Add.ToString());
                         }
                     }
 
                 }
-                else//添加方法入口只有一个，只可能存在增加和修改方法
+                else//之前的阶段少于现在阶段：增加和修改，也可能有删除
                 {
                     foreach (var item in cdata)
                     {
@@ -196,6 +208,10 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                         if (dic.ContainsKey(item.ToString()))
                         {
                             dic[item.ToString()] = ActionEnum.Edit.ToString();
+                        }
+                        else
+                        {
+                            dic.Add(item.ToString(), ActionEnum.Delete.ToString());
                         }
                     }
                 }
@@ -389,7 +405,10 @@ namespace JaltaNex.Web.Controllers.Admin.Content
             cyLog.description = SessionManagerInfo["AdminId"].ToString() + "删除了" + _compet.title;
             cyLog.user_id = SessionManagerInfo["AdminId"].ToString();
             cyLog.group_id = _compet.group_id;
-            new BLL.cy_compet_log().Add(cyLog);
+            if (success)
+            {
+                new BLL.cy_compet_log().Add(cyLog);
+            }
 
             if (!success)
             {
@@ -462,6 +481,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
             }
             //存储图片
             bmp.Save(path);
+            bmp.Dispose();
             var pszCttFilename = "/Upload/QRImages/" + strRamNum + ".jpg";
             return Content(pszCttFilename);
         }
@@ -663,7 +683,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
         public string ExamType(string ssOrganization)
         {
             JArray data = JArray.Parse(GetLibrary());
-            if (!string.IsNullOrEmpty(data.ToString()) && string.IsNullOrEmpty(ssOrganization))
+            if (data.Count > 0 && string.IsNullOrEmpty(ssOrganization))
             {
                 ssOrganization = data[0]["value"].ToString();
             }
@@ -702,9 +722,9 @@ namespace JaltaNex.Web.Controllers.Admin.Content
         }
 
         [HttpPost]
-        public ActionResult GetCdlist(String userGroupName)
+        public ActionResult GetCdlist(String userGroupName, long id = 0)
         {
-            long competId = _compet == null ? 0 : _compet.compet_id;
+            long competId = id;
             Session["SessionGroupInfo"] = userGroupName;
             #region 获取考级机构
             List<SelectListItem> selist = new List<SelectListItem>();
@@ -731,6 +751,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
             if (competId > 0)//如果是修改
             {
                 _compet = new BLL.compet().GetModel(competId);
+                _compet.group_id = userGroupName;
                 if (cdlist.Count > 0)//修改大赛的考级详情大于0
                 {
                     foreach (var item in cdlist)
@@ -805,7 +826,11 @@ namespace JaltaNex.Web.Controllers.Admin.Content
             string destFile = "";
             if (coverfile != null)
             {
-                string extension = coverfile.FileName.Substring(coverfile.FileName.IndexOf(".") + 1);
+                string extension = Path.GetExtension(coverfile.FileName).TrimStart('.').ToLower();
+                if (!new[] { "jpg", "jpeg", "png", "gif", "bmp" }.Contains(extension))
+                {
+                    return destFile;
+                }
                 string strRamNum = DateTime.Now.Year + DateTime.Now.Month + DateTime.Now.Day + Utils.Number(10) + @"." + extension;
                 string sfilePath;
                 sfilePath = Path.Combine(Request.MapPath(@"~/Upload/" + _competCategory + "/" + DateTime.Now.Date.ToString("yyyy-MM-dd")), Path.GetFileName(strRamNum));

@@ -32,6 +32,7 @@ namespace JaltaNex.Web.Controllers.Admin.System
                 }
 
                 btImage.Save(filepath);
+                btImage.Dispose();
                 string url = "/Upload/QRImages/" + co + ".jpg";
                 ViewBag.url = url;
                 ViewBag.competName = competName;

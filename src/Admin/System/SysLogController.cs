@@ -47,7 +47,7 @@ namespace JaltaNex.Web.Controllers.Admin.System
             Remove.action_type = ActionEnum.删除.ToString();
             Remove.admin_id = sessionvalue["AdminId"].ToString();
             Remove.description = sessionvalue["AdminId"].ToString() + "删除了系统日志";
-            Remove.login_ip = GetAddressIp();
+            Remove.login_ip = Utils.GetAddressIp();
             Remove.add_time = DateTime.Parse(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
 
             for (int i = 0; i < bb.Length; i++)
