@@ -288,7 +288,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                     var question_opModel = new question_option();
                     question_opModel.question_id = id;
                     question_opModel.option = strol;
-                    var id1 = new JaltaNex.BLL.question_option().Add(question_opModel);//题目选项数据导入
+                    var id1 = id > 0 ? new JaltaNex.BLL.question_option().Add(question_opModel) : 0;//题目选项数据导入
                     if (id > 0 && id1 > 0)
                     {
                         SuccessRowNum++;
