@@ -230,12 +230,6 @@ namespace JaltaNex.Web.Controllers.Admin.Content
 
                 HttpContext.Cache.Insert("importData", dt, null, global::System.Web.Caching.Cache.NoAbsoluteExpiration, TimeSpan.FromSeconds(60));
             }
-            if (dt != null)
-            {
-                //重新加载页面缓存
-                HttpContext.Cache.Insert("importData", dt, null, global::System.Web.Caching.Cache.NoAbsoluteExpiration, TimeSpan.FromSeconds(60));
-
-            }
             return new JObject(new JProperty("Success", isChecked)).ToString();
         }
         public string SaveData()

@@ -47,7 +47,7 @@ namespace JaltaNex.Web.Controllers.Admin.System
             Remove.action_type = ActionEnum.删除.ToString();
             Remove.admin_id = sessionvalue["AdminId"].ToString();
             Remove.description = sessionvalue["AdminId"].ToString() + "删除了系统日志";
-            Remove.login_ip = Utils.GetAddressIp();
+            Remove.login_ip = GetAddressIp();
             Remove.add_time = DateTime.Parse(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
 
             for (int i = 0; i < bb.Length; i++)
@@ -64,15 +64,7 @@ namespace JaltaNex.Web.Controllers.Admin.System
         }
         public string GetAddressIp()
         {
-            string AddressIP = string.Empty;
-            foreach (global::System.Net.IPAddress _IPAddress in global::System.Net.Dns.GetHostEntry(global::System.Net.Dns.GetHostName()).AddressList)
-            {
-                if (_IPAddress.AddressFamily.ToString() == "InterNetwork")
-                {
-                    AddressIP = _IPAddress.ToString();
-                }
-            }
-            return AddressIP;
+            return Utils.GetAddressIp();
         }
 
     }
