@@ -35,7 +35,7 @@ namespace JaltaNex.Web.Controllers.API
         private string AddUsers()
         {
             string json = string.Empty;
-            string user_id1 = ParamsBody.user_id.ToString();//用户学号
+            string user_id = ParamsBody.user_id.ToString();//用户学号
             string mobile_phone = ParamsBody.mobile_phone.ToString();//电话号码
             string password = ParamsBody.password.ToString();//密码
             string group_id = ParamsBody.group_id.ToString();//用户组ID
@@ -56,7 +56,7 @@ namespace JaltaNex.Web.Controllers.API
             string form = ParamsBody.form.ToString();//自定义表单项
             JaltaNex.Model.users model = new JaltaNex.Model.users
             {
-                user_id = user_id1,
+                user_id = user_id,
                 mobile_phone = mobile_phone,
                 id_card = "",
                 email = "",
@@ -95,7 +95,7 @@ namespace JaltaNex.Web.Controllers.API
             if (_bll.Add(model))
             {
                 UserJoinCompet(ParamsBody.compet_id.ToString(), model.user_id);
-                string aa = "";
+                string formError = "";
                 try
                 {
                     string[] keys = form.Split('#')[0].Split(',');//自定义表单项主键ID
@@ -113,7 +113,7 @@ namespace JaltaNex.Web.Controllers.API
                 }
                 catch (Exception err)
                 {
-                    aa = err.Message;
+                    formError = err.Message;
                 }
 
                 json = new JObject(
@@ -135,7 +135,7 @@ namespace JaltaNex.Web.Controllers.API
                 new JProperty("classes", model.classes),
                 new JProperty("address", model.address),
                 new JProperty("units", model.units),
-                new JProperty("form", aa)
+                new JProperty("form", formError)
                 ))).ToString();
             }
             else

@@ -6,6 +6,7 @@ using System.Web.Http;
 using JaltaNex.Model;
 using System.Net.Sockets;
 using System.IO;
+using JaltaNex.Common;
 
 namespace JaltaNex.Web.Controllers.API
 {
@@ -63,12 +64,12 @@ namespace JaltaNex.Web.Controllers.API
         {
             if (String.IsNullOrEmpty(ParamsBody.user_id.ToString()))
             {
-                ThrowException(201, "缺少参数-{user_id}");
+                ThrowException(ErrorCode.ParamError, "缺少参数-{user_id}");
             }
 
             if (String.IsNullOrEmpty(ParamsBody.avatar.ToString()))
             {
-                ThrowException(201, "缺少参数-{avatar}");
+                ThrowException(ErrorCode.ParamError, "缺少参数-{avatar}");
             }
         }
 
@@ -88,7 +89,7 @@ namespace JaltaNex.Web.Controllers.API
         {
             if (String.IsNullOrEmpty(ParamsBody.user_id.ToString()))
             {
-                ThrowException(201, "缺少参数-{user_id}");
+                ThrowException(ErrorCode.ParamError, "缺少参数-{user_id}");
             }
         }
 
@@ -150,7 +151,7 @@ namespace JaltaNex.Web.Controllers.API
         {
             if (String.IsNullOrEmpty(ParamsBody.user_id.ToString()))
             {
-                ThrowException(201, "缺少参数-{user_id}");
+                ThrowException(ErrorCode.ParamError, "缺少参数-{user_id}");
             }
         }
     }

@@ -25,7 +25,7 @@ namespace JaltaNex.Web.Controllers.API
             {
                 // 201 is the missing-parameter code. "{value}" is literal text naming the field,
                 // not a placeholder filled at run time.
-                ThrowException(201, "缺少参数-{value}");
+                ThrowException(ErrorCode.ParamError, "缺少参数-{value}");
             }
         }
 

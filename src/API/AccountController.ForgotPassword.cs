@@ -30,9 +30,9 @@ namespace JaltaNex.Web.Controllers.API
         /// </summary>
         private void CheckParamForGetCode()
         {
-            if (string.IsNullOrEmpty(ParamsBody.phone.ToString())) ThrowException(201, "缺少参数-{phone}");
+            if (string.IsNullOrEmpty(ParamsBody.phone.ToString())) ThrowException(ErrorCode.ParamError, "缺少参数-{phone}");
             //操作类别ForgetPassword密码找回  ForgetUsername用户名找回
-            if (string.IsNullOrEmpty(ParamsBody.action.ToString())) ThrowException(201, "缺少参数-{action}");
+            if (string.IsNullOrEmpty(ParamsBody.action.ToString())) ThrowException(ErrorCode.ParamError, "缺少参数-{action}");
         }
 
         /// <summary>
@@ -66,9 +66,9 @@ namespace JaltaNex.Web.Controllers.API
                     var encoding = Encoding.GetEncoding("utf-8");
 
                     //将数组对象解析出来
-                    var resujt = (JObject)JsonConvert.DeserializeObject(new System.IO.StreamReader(streamReceive, encoding).ReadToEnd());
+                    var reply = (JObject)JsonConvert.DeserializeObject(new System.IO.StreamReader(streamReceive, encoding).ReadToEnd());
                     webResponse.Close();
-                    if (resujt != null && resujt["status"].ToString() == "y")
+                    if (reply != null && reply["status"].ToString() == "y")
                     {
                         _result = result = new JObject {
                     { "head", new JObject
@@ -144,8 +144,8 @@ namespace JaltaNex.Web.Controllers.API
         /// </summary>
         private void CheckParamForChanageForgotPassword()
         {
-            if (string.IsNullOrEmpty((string)ParamsBody.mobile_phone)) ThrowException(201, "缺少参数-{mobile_phone}");
-            if (string.IsNullOrEmpty((string)ParamsBody.new_password)) ThrowException(201, "缺少参数-{new_password}");
+            if (string.IsNullOrEmpty((string)ParamsBody.mobile_phone)) ThrowException(ErrorCode.ParamError, "缺少参数-{mobile_phone}");
+            if (string.IsNullOrEmpty((string)ParamsBody.new_password)) ThrowException(ErrorCode.ParamError, "缺少参数-{new_password}");
         }
         #endregion
 

@@ -31,27 +31,27 @@ namespace JaltaNex.Web.Controllers.API
 
             if (ParamsBody.units != null && !string.IsNullOrEmpty(ParamsBody.units.ToString()))
             {
-                usr.units = (string)(ParamsBody.units.ToString());
+                usr.units = ParamsBody.units.ToString();
             }
 
             if (ParamsBody.classes != null && !string.IsNullOrEmpty(ParamsBody.classes.ToString()))
             {
-                usr.classes = (string)(ParamsBody.classes.ToString());
+                usr.classes = ParamsBody.classes.ToString();
             }
 
             if (ParamsBody.grade != null && !string.IsNullOrEmpty(ParamsBody.grade.ToString()))
             {
-                usr.grade = (string)(ParamsBody.grade.ToString());
+                usr.grade = ParamsBody.grade.ToString();
             }
 
             if (ParamsBody.address != null && !string.IsNullOrEmpty(ParamsBody.address.ToString()))
             {
-                usr.address = (string)(ParamsBody.address.ToString());
+                usr.address = ParamsBody.address.ToString();
             }
 
             if (ParamsBody.school != null && !string.IsNullOrEmpty(ParamsBody.school.ToString()))
             {
-                usr.school = (string)(ParamsBody.school.ToString());
+                usr.school = ParamsBody.school.ToString();
             }
 
             usr.update_time = DateTime.Parse(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));

@@ -19,7 +19,7 @@ namespace JaltaNex.Web.Controllers.API
         {
             // Runs before a user update; an empty user_id ends the request with error code 201 and
             // a missing-parameter message.
-            if (string.IsNullOrEmpty(ParamsBody.user_id.ToString())) ThrowException(201, "缺少参数-{user_id}");
+            if (string.IsNullOrEmpty(ParamsBody.user_id.ToString())) ThrowException(ErrorCode.ParamError, "缺少参数-{user_id}");
         }
     }
 }

@@ -41,8 +41,7 @@ namespace JaltaNex.Web.Controllers.API
             string units = ParamsBody.units.ToString();
             string form_value = ParamsBody.form.ToString();
 
-            JaltaNex.Model.users model = new JaltaNex.Model.users();
-            model = _bll.GetModel(user_id);
+            JaltaNex.Model.users model = _bll.GetModel(user_id);
 
             JaltaNex.Model.users users = new JaltaNex.Model.users()
             {
@@ -101,8 +100,8 @@ namespace JaltaNex.Web.Controllers.API
                         user_form_value.item_id = Convert.ToInt64(item_id[i]);
                         user_form_value.item_value = form_item[i];
 
-                        List<JaltaNex.Model.user_form_value> List = new JaltaNex.BLL.user_form_value().GetModelList(" user_id=" + Convert.ToInt64(users.user_id) + " and item_id=" + user_form_value.item_id);
-                        user_form_value.id = List[0].id;
+                        List<JaltaNex.Model.user_form_value> existing = new JaltaNex.BLL.user_form_value().GetModelList(" user_id=" + Convert.ToInt64(users.user_id) + " and item_id=" + user_form_value.item_id);
+                        user_form_value.id = existing[0].id;
 
                         new JaltaNex.BLL.user_form_value().Update(user_form_value);
                     }

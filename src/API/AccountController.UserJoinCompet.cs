@@ -73,27 +73,27 @@ namespace JaltaNex.Web.Controllers.API
         {
             if (string.IsNullOrEmpty((string)ParamsBody.password))
             {
-                ThrowException(201, "缺少参数-{password}");
+                ThrowException(ErrorCode.ParamError, "缺少参数-{password}");
             }
             if (string.IsNullOrEmpty((string)ParamsBody.mobile_phone))
             {
-                ThrowException(201, "缺少参数-{mobile_phone}");
+                ThrowException(ErrorCode.ParamError, "缺少参数-{mobile_phone}");
             }
             if (string.IsNullOrEmpty((string)ParamsBody.province_id))
             {
-                ThrowException(201, "缺少参数-{province_id}");
+                ThrowException(ErrorCode.ParamError, "缺少参数-{province_id}");
             }
             if (string.IsNullOrEmpty((string)ParamsBody.city_id))
             {
-                ThrowException(201, "缺少参数-{city_id}");
+                ThrowException(ErrorCode.ParamError, "缺少参数-{city_id}");
             }
             if (string.IsNullOrEmpty((string)ParamsBody.units))
             {
-                ThrowException(201, "缺少参数-{units}");
+                ThrowException(ErrorCode.ParamError, "缺少参数-{units}");
             }
             if (string.IsNullOrEmpty((string)ParamsBody.compet_id))
             {
-                ThrowException(201, "缺少参数-{compet_id}");
+                ThrowException(ErrorCode.ParamError, "缺少参数-{compet_id}");
             }
         }
     }

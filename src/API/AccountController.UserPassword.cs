@@ -2,6 +2,7 @@ using Newtonsoft.Json.Linq;
 using JaltaNex.Model;
 using System;
 using System.Web;
+using JaltaNex.Common;
 
 namespace JaltaNex.Web.Controllers.API
 {
@@ -20,17 +21,17 @@ namespace JaltaNex.Web.Controllers.API
         {
             string resultData = string.Empty;
             //第1步: 获取请求参数
-            string oldPassword = ParamsBody.user_id.ToString(), oldpassword = ParamsBody.password.ToString(), mobile_phone = ParamsBody.mobile_phone.ToString();
-            string newpassword = ParamsBody.new_password.ToString();
+            string user_id = ParamsBody.user_id.ToString(), oldPassword = ParamsBody.password.ToString(), mobile_phone = ParamsBody.mobile_phone.ToString();
+            string newPassword = ParamsBody.new_password.ToString();
 
             //第2步: 验证旧密码是否符合规则
-            users user = _bll.UserLogin(oldPassword, oldpassword, mobile_phone);
+            users user = _bll.UserLogin(user_id, oldPassword, mobile_phone);
             if (user == null)
             {
                 ThrowException(203, "原始密码不正确");
             }
             //第3步: 如果用户原密码正确,则修改密码
-            user.password = Common.Utils.MD5(newpassword);
+            user.password = Common.Utils.MD5(newPassword);
             user.update_time = DateTime.Parse(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
             if (_bll.Update(user))
             {
@@ -56,11 +57,11 @@ namespace JaltaNex.Web.Controllers.API
         {
 
             if (string.IsNullOrEmpty(ParamsBody.user_id.ToString()))
-                ThrowException(201, "缺少参数-{user_id}");
+                ThrowException(ErrorCode.ParamError, "缺少参数-{user_id}");
             if (string.IsNullOrEmpty(ParamsBody.password.ToString()))
-                ThrowException(201, "缺少参数-{password}");
+                ThrowException(ErrorCode.ParamError, "缺少参数-{password}");
             if (string.IsNullOrEmpty(ParamsBody.new_password.ToString()))
-                ThrowException(201, "缺少参数-{new_password}");
+                ThrowException(ErrorCode.ParamError, "缺少参数-{new_password}");
         }
 
         #endregion

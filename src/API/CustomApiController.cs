@@ -3,6 +3,7 @@ using JaltaNex.BLL;
 using Newtonsoft.Json.Linq;
 using System.Web;
 using System.Web.Http;
+using JaltaNex.Common;
 
 namespace JaltaNex.Web.Controllers.API {
 
@@ -60,12 +61,12 @@ namespace JaltaNex.Web.Controllers.API {
             TerminalType = ((dynamic)ParamsHead).terminal_type;
             // All six fields are read before any check, and the first empty one in this order ends
             // the call with code 201.
-            if (string.IsNullOrEmpty(Method)) ThrowException(201, "缺少参数-{method}");
-            if (string.IsNullOrEmpty(AppId)) ThrowException(201, "缺少参数-{app_id}");
-            if (string.IsNullOrEmpty(Timestamp)) ThrowException(201, "缺少参数-{timestamp}");
-            if (string.IsNullOrEmpty(Format)) ThrowException(201, "缺少参数-{format}");
-            if (string.IsNullOrEmpty(Version)) ThrowException(201, "缺少参数-{version}");
-            if (string.IsNullOrEmpty(TerminalType)) ThrowException(201, "缺少参数-{terminal_type}");
+            if (string.IsNullOrEmpty(Method)) ThrowException(ErrorCode.ParamError, "缺少参数-{method}");
+            if (string.IsNullOrEmpty(AppId)) ThrowException(ErrorCode.ParamError, "缺少参数-{app_id}");
+            if (string.IsNullOrEmpty(Timestamp)) ThrowException(ErrorCode.ParamError, "缺少参数-{timestamp}");
+            if (string.IsNullOrEmpty(Format)) ThrowException(ErrorCode.ParamError, "缺少参数-{format}");
+            if (string.IsNullOrEmpty(Version)) ThrowException(ErrorCode.ParamError, "缺少参数-{version}");
+            if (string.IsNullOrEmpty(TerminalType)) ThrowException(ErrorCode.ParamError, "缺少参数-{terminal_type}");
         }
 
         /// <summary>

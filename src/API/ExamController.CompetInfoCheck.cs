@@ -21,12 +21,12 @@ namespace JaltaNex.Web.Controllers.API
         {
             if (string.IsNullOrEmpty(ParamsBody.compet_id.ToString()))
             {
-                ThrowException(201, "缺少参数-{compet_id}");
+                ThrowException(ErrorCode.ParamError, "缺少参数-{compet_id}");
             }
             // An empty value counts as missing and gets the same code 201.
             if (string.IsNullOrEmpty(ParamsBody.user_id.ToString()))
             {
-                ThrowException(201, "缺少参数-{user_id}");
+                ThrowException(ErrorCode.ParamError, "缺少参数-{user_id}");
             }
         }
         #endregion

@@ -14,17 +14,17 @@ namespace JaltaNex.Web.Controllers.API
     {
         private void CheckParamForExamList()
         {
-            if (String.IsNullOrEmpty(((dynamic)ParamsBody).compet_id.ToString()))
+            if (String.IsNullOrEmpty(ParamsBody.compet_id.ToString()))
             {
-                ThrowException(201, "缺少参数-{compet_id}");
+                ThrowException(ErrorCode.ParamError, "缺少参数-{compet_id}");
             }
-            if (String.IsNullOrEmpty(((dynamic)ParamsBody).exam_type.ToString()))
+            if (String.IsNullOrEmpty(ParamsBody.exam_type.ToString()))
             {
-                ThrowException(201, "缺少参数-{exam_type}");
+                ThrowException(ErrorCode.ParamError, "缺少参数-{exam_type}");
             }
-            if (String.IsNullOrEmpty(((dynamic)ParamsBody).user_id.ToString()))
+            if (String.IsNullOrEmpty(ParamsBody.user_id.ToString()))
             {
-                ThrowException(201, "缺少参数-{user_id}");
+                ThrowException(ErrorCode.ParamError, "缺少参数-{user_id}");
             }
         }
         // 方法说明：用户身份判断
@@ -32,9 +32,9 @@ namespace JaltaNex.Web.Controllers.API
         private String CompetUsersCheck()
         {
             bool bResult = false;
-            String UserId = ((dynamic)ParamsBody).user_id.ToString();
-            String CompetId = ((dynamic)ParamsBody).compet_id.ToString();
-            String CdId = ((dynamic)ParamsBody).cd_id.ToString();
+            String UserId = ParamsBody.user_id.ToString();
+            String CompetId = ParamsBody.compet_id.ToString();
+            String CdId = ParamsBody.cd_id.ToString();
             compet c = new BLL.compet().GetModel(Convert.ToInt32(CompetId));
             compet_details cDetails = new BLL.compet_details().GetModel(Convert.ToInt32(CdId));
             if (c == null || cDetails == null)

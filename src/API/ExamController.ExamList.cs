@@ -69,17 +69,17 @@ namespace JaltaNex.Web.Controllers.API
 
                }
 
-               BLL.questions par = new BLL.questions();
-               DataTable questions = par.GetListOfQuestionsAndAnswer(model.question_amount ?? 0, " status=6 and " + where, " NEWID()").Tables[0];
+               BLL.questions questionsBll = new BLL.questions();
+               DataTable questions = questionsBll.GetListOfQuestionsAndAnswer(model.question_amount ?? 0, " status=6 and " + where, " NEWID()").Tables[0];
 
                int rows = questions.Rows.Count;
 
                if (rows < model.question_amount)
                {
-                   BLL.questions par1 = new BLL.questions();
+                   BLL.questions topUpBll = new BLL.questions();
                    string picked = questions.Rows.Cast<DataRow>().Aggregate("", (current, dr) => current + (dr["question_id"] + ","));
-                   DataTable questions1 = par1.GetListOfQuestionsAndAnswer(System.Convert.ToInt32(modelList[0].question_amount) - (questions.Rows.Count), " status=6 " + done + " and q.question_id not in (" + picked + "0)", " NEWID()").Tables[0];
-                   foreach (DataRow dataRow in questions1.Rows)
+                   DataTable topUpQuestions = topUpBll.GetListOfQuestionsAndAnswer(System.Convert.ToInt32(modelList[0].question_amount) - (questions.Rows.Count), " status=6 " + done + " and q.question_id not in (" + picked + "0)", " NEWID()").Tables[0];
+                   foreach (DataRow dataRow in topUpQuestions.Rows)
                    {
                        questions.ImportRow(dataRow);
                    }

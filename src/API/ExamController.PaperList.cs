@@ -5,6 +5,7 @@ using System.Web.Http;
 
 using Newtonsoft.Json.Linq;
 using JaltaNex.Model;
+using JaltaNex.Common;
 namespace JaltaNex.Web.Controllers.API
 {
     //考试相关
@@ -20,17 +21,17 @@ namespace JaltaNex.Web.Controllers.API
             //检测是否传本次比赛的id
             if (string.IsNullOrEmpty((ParamsBody.compet_id).ToString()))
             {
-                ThrowException(201, "缺少参数-{compet_id}");
+                ThrowException(ErrorCode.ParamError, "缺少参数-{compet_id}");
             }
             //检测是否传用户id
             if (string.IsNullOrEmpty((ParamsBody.user_id).ToString()))
             {
-                ThrowException(201, "缺少参数-{user_id}");
+                ThrowException(ErrorCode.ParamError, "缺少参数-{user_id}");
             }
             //检测是否传大项的id
             if (string.IsNullOrEmpty((ParamsBody.cd_id).ToString()))
             {
-                ThrowException(201, "缺少参数-{cd_id}");
+                ThrowException(ErrorCode.ParamError, "缺少参数-{cd_id}");
             }
         }
 

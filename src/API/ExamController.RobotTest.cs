@@ -21,15 +21,15 @@ namespace JaltaNex.Web.Controllers.API
         {
             if (string.IsNullOrEmpty(ParamsBody.compet_id.ToString()))
             {
-                ThrowException(201, "缺少参数-{compet_id}");
+                ThrowException(ErrorCode.ParamError, "缺少参数-{compet_id}");
             }
             if (string.IsNullOrEmpty(ParamsBody.user_id.ToString()))
             {
-                ThrowException(201, "缺少参数-{user_id}");
+                ThrowException(ErrorCode.ParamError, "缺少参数-{user_id}");
             }
             if (string.IsNullOrEmpty(ParamsBody.cd_id.ToString()))
             {
-                ThrowException(201, "缺少参数-{cd_id}");
+                ThrowException(ErrorCode.ParamError, "缺少参数-{cd_id}");
             }
         }
         private string RobotTest()
@@ -147,7 +147,7 @@ namespace JaltaNex.Web.Controllers.API
                         compet_id = Convert.ToInt64(compet.compet_id),
                     };
                     robotpaper.paper_id = new JaltaNex.BLL.papers().Add(robotpaper);
-                    var uszulu = new JaltaNex.Model.compet_details_users
+                    var robotResult = new JaltaNex.Model.compet_details_users
                     {
                         used_time = Math.Round(Convert.ToDecimal(random.Next(0, Convert.ToInt32(competdetail.test_time) * 60)), 1),
                         add_time = DateTime.Now,
@@ -162,7 +162,7 @@ namespace JaltaNex.Web.Controllers.API
                         times = 1
                     };
 
-                    _bCompetDetailsUsers.Add(uszulu);
+                    _bCompetDetailsUsers.Add(robotResult);
 
                     foreach (JaltaNex.Model.paper_details t in paper_details)
                     {

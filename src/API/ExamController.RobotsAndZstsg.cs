@@ -32,11 +32,11 @@ namespace JaltaNex.Web.Controllers.API
             //验证
             if (string.IsNullOrEmpty(ParamsBody.compet_id.ToString()))
             {
-                ThrowException(201, "缺少参数-{compet_id}");
+                ThrowException(ErrorCode.ParamError, "缺少参数-{compet_id}");
             }
             if (string.IsNullOrEmpty(ParamsBody.cd_id.ToString()))
             {
-                ThrowException(201, "缺少参数-{cd_id}");
+                ThrowException(ErrorCode.ParamError, "缺少参数-{cd_id}");
             }
         }
         /// <summary>
@@ -66,22 +66,22 @@ namespace JaltaNex.Web.Controllers.API
             while (names.Count < num)
             {
                 // Picks the start of a one- or two-character given name from the character pool.
-                int a = r.Next(0, "刚强仁发民国忠艺文德志智辉华军生裕健炎宏毅坚石超鹏亮锦家春磊勇正东南斌武奎秋鑫伦朋隆宝靖俊杰友祖颂小宇兴波荣峰祥思振海凯远汉桥松柏利大宁晓军明泽培太博燕虹菁丽娟莘苹红玉妙丹芸香蕾兰慧玲静茹怡紫花华芳芬".Length);
-                int b = r.Next(1, 3);
+                int start = r.Next(0, "刚强仁发民国忠艺文德志智辉华军生裕健炎宏毅坚石超鹏亮锦家春磊勇正东南斌武奎秋鑫伦朋隆宝靖俊杰友祖颂小宇兴波荣峰祥思振海凯远汉桥松柏利大宁晓军明泽培太博燕虹菁丽娟莘苹红玉妙丹芸香蕾兰慧玲静茹怡紫花华芳芬".Length);
+                int length = r.Next(1, 3);
                 // At the last index only one character remains, so the length is forced to 1 to
                 // keep Substring in range.
-                if (a == "刚强仁发民国忠艺文德志智辉华军生裕健炎宏毅坚石超鹏亮锦家春磊勇正东南斌武奎秋鑫伦朋隆宝靖俊杰友祖颂小宇兴波荣峰祥思振海凯远汉桥松柏利大宁晓军明泽培太博燕虹菁丽娟莘苹红玉妙丹芸香蕾兰慧玲静茹怡紫花华芳芬".Length - 1)
+                if (start == "刚强仁发民国忠艺文德志智辉华军生裕健炎宏毅坚石超鹏亮锦家春磊勇正东南斌武奎秋鑫伦朋隆宝靖俊杰友祖颂小宇兴波荣峰祥思振海凯远汉桥松柏利大宁晓军明泽培太博燕虹菁丽娟莘苹红玉妙丹芸香蕾兰慧玲静茹怡紫花华芳芬".Length - 1)
                 {
-                    b = 1;
+                    length = 1;
                 }
-                var item = xingshi[r.Next(0, xingshi.Length)] + "刚强仁发民国忠艺文德志智辉华军生裕健炎宏毅坚石超鹏亮锦家春磊勇正东南斌武奎秋鑫伦朋隆宝靖俊杰友祖颂小宇兴波荣峰祥思振海凯远汉桥松柏利大宁晓军明泽培太博燕虹菁丽娟莘苹红玉妙丹芸香蕾兰慧玲静茹怡紫花华芳芬".Substring(a, b);
-                var item2 = Utils.GetPinyinCode(item, true);
+                var item = xingshi[r.Next(0, xingshi.Length)] + "刚强仁发民国忠艺文德志智辉华军生裕健炎宏毅坚石超鹏亮锦家春磊勇正东南斌武奎秋鑫伦朋隆宝靖俊杰友祖颂小宇兴波荣峰祥思振海凯远汉桥松柏利大宁晓军明泽培太博燕虹菁丽娟莘苹红玉妙丹芸香蕾兰慧玲静茹怡紫花华芳芬".Substring(start, length);
+                var pinyin = Utils.GetPinyinCode(item, true);
                 // Names are unique by pinyin, not by characters, because the pinyin becomes
                 // user_id. The loop runs until num distinct pinyin codes exist, so a num larger
                 // than the possible combinations never ends.
-                if (!names.ContainsValue(item2))
+                if (!names.ContainsValue(pinyin))
                 {
-                    names[item] = item2;
+                    names[item] = pinyin;
                 }
             }
             return names;
@@ -95,14 +95,14 @@ namespace JaltaNex.Web.Controllers.API
             // A missing RobotNum setting converts to 0 and no accounts are created; a non-numeric
             // value throws.
             int num = Convert.ToInt32(ConfigurationManager.AppSettings["RobotNum"]);
-            var z = CreateName(num);
+            var names = CreateName(num);
             try
             {
-                foreach (var zitem in z.Keys)
+                foreach (var name in names.Keys)
                 {
                     JaltaNex.Model.users users = new JaltaNex.Model.users();
 
-                    users.user_id = z[zitem];
+                    users.user_id = names[name];
                     // A new Random is created per call; instances made in quick succession can
                     // share a seed and repeat values across accounts. This gives "13", one digit,
                     // then eight digits, 11 digits in all.
@@ -112,8 +112,8 @@ namespace JaltaNex.Web.Controllers.API
                     users.password = Utils.MD5("123456");
                     users.secret_key = "";
                     users.group_id = "robot";
-                    users.real_name = zitem;
-                    users.nickname = zitem;
+                    users.real_name = name;
+                    users.nickname = name;
                     users.qq = "";
                     users.gender = (new Random().Next(0, 2) == 1 ? "男" : "女");
                     // The upper bound is exclusive, so covers 1 to 26 are used.
@@ -164,7 +164,7 @@ namespace JaltaNex.Web.Controllers.API
             // which rounds to 78.
             decimal rightscore = Convert.ToDecimal(paperDetailses.Count(p => p.is_right == 1) * 10.0 / score * 100.0);
             // Math.Round on decimal uses banker's rounding by default, so 62.5 becomes 62.
-            return Math.Round(rightscore, 0); ;
+            return Math.Round(rightscore, 0);
         }
         //获取题目
         private JaltaNex.Model.questions GetQuestions(long questionsId)
@@ -256,14 +256,13 @@ namespace JaltaNex.Web.Controllers.API
                 ha["option"] = dt.Rows[i]["option"];
                 list.Add(ha);
             }
-            var a = string.Empty;
             JavaScriptSerializer js = new JavaScriptSerializer();
-            a = js.Serialize(list);
+            var json = js.Serialize(list);
             // The question list is placed in "msg" as a JSON string, so callers must parse it a
             // second time.
             return new JObject(new JProperty("head", new JObject(
             new JProperty("code", "200"),
-            new JProperty("msg", a),
+            new JProperty("msg", json),
             new JProperty("version", Version)))).ToString();
         }
         #endregion

@@ -32,20 +32,20 @@ namespace JaltaNex.Web.Controllers.API
        /// <returns></returns>
        private string ResultCompetScore()
         {
-            string compeId = ParamsBody.compet_id.ToString();
+            string competId = ParamsBody.compet_id.ToString();
             string cdId = ParamsBody.cd_id.ToString();
             string realName = ParamsBody.real_name.ToString();
             long competIdValue;
             // If compet_id does not parse, competIdValue stays 0 and the queries below filter on
             // compet_id=0.
-            long.TryParse(compeId, out competIdValue);
+            long.TryParse(competId, out competIdValue);
             //根据竞赛id和用户id去查找，竞赛详情表和竞赛用户表;
             //计算用户的发榜名次
             var model = _bCompetDetails.GetModel(Convert.ToInt64(cdId));
             var list = new List<Model.compet_details>();
             // For these two competitions only, a cd_id that finds no detail falls back to the
             // first row, which is the highest exam_type because of the descending order.
-            if (compeId == "82" || compeId == "20476")
+            if (competId == "82" || competId == "20476")
             {
                 list = _bCompetDetails.GetModelList(" compet_id=" + competIdValue + "  order by exam_type desc");
                 //如果没有传cd_id下载最后一个考试的榜单;
@@ -68,10 +68,10 @@ namespace JaltaNex.Web.Controllers.API
                 if (!string.IsNullOrEmpty(realName))
                 {
                     var userlist = new BLL.users().GetModelList("real_name like '%" + realName.Replace("'", "''") + "%'");
-                    var useslistscro = _bCompetDetailsUsers.GetModelList("score>=0 and cd_id=" + li.cd_id + " order by score desc,used_time");
+                    var scoredList = _bCompetDetailsUsers.GetModelList("score>=0 and cd_id=" + li.cd_id + " order by score desc,used_time");
                     userslist.Clear();
                     // The SQL LIKE is narrowed again here by an ordinal, case-sensitive Contains.
-                    userslist = useslistscro.Join(userlist, co => co.user_id, us => us.user_id,
+                    userslist = scoredList.Join(userlist, co => co.user_id, us => us.user_id,
                 (co, us) => new { co, us }).Where(a => a.us.real_name.Contains(realName)).Select(a => a.co).ToList();
                 }
                 string[] ranks = new string[] { };
@@ -95,19 +95,19 @@ namespace JaltaNex.Web.Controllers.API
                     foreach (var m in userslist)
                     {
                         Model.users u = new BLL.users().GetModel(m.user_id);
-                        string str = "";
+                        string title = "";
 
                         // Exam type "4" awards titles to ranks 1 to 3, so its setting needs at
                         // least three entries, while other types only title rank 1.
                         if (li.exam_type == "4")
                         {
-                            if (m.rank == 1) { str = ranks[0]; }
-                            if (m.rank == 2) { str = ranks[1]; }
-                            if (m.rank == 3) { str = ranks[2]; }
+                            if (m.rank == 1) { title = ranks[0]; }
+                            if (m.rank == 2) { title = ranks[1]; }
+                            if (m.rank == 3) { title = ranks[2]; }
                         }
                         else
                         {
-                            if (m.rank == 1) { str = ranks[0]; }
+                            if (m.rank == 1) { title = ranks[0]; }
                         }
                         // A missing real name is shown as the last four characters of the phone
                         // number, which requires at least four characters.
@@ -131,7 +131,7 @@ namespace JaltaNex.Web.Controllers.API
                             new JProperty("time", GetMinuteForSecond(m.used_time)),
                             new JProperty("name", u.real_name),
                              new JProperty("avatar", u.avatar),
-                            new JProperty("title", str),
+                            new JProperty("title", title),
                             new JProperty("user_id", m.user_id),
                             new JProperty("id", m.id)));
                     }

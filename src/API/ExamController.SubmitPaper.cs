@@ -25,8 +25,7 @@ namespace JaltaNex.Web.Controllers.API
 
             decimal usedTime = ParamsBody.used_time;
 
-            List<users> users;
-            users = new JaltaNex.BLL.users().GetModelList(" user_id='" + EscapeSql(userId) + "' or mobile_phone='" + EscapeSql(userId) + "'");
+            List<users> users = new JaltaNex.BLL.users().GetModelList(" user_id='" + EscapeSql(userId) + "' or mobile_phone='" + EscapeSql(userId) + "'");
             if (users.Count > 0)
             {
                 userId = users[0].user_id;
@@ -90,13 +89,13 @@ namespace JaltaNex.Web.Controllers.API
                     {
                         compet_details_users model = new compet_details_users
                         {
-                            used_time = new decimal?(Math.Round(usedTime, 1)),
-                            add_time = new DateTime?(DateTime.Now),
+                            used_time = Math.Round(usedTime, 1),
+                            add_time = DateTime.Now,
                             cd_id = Convert.ToInt64(strCdId),
-                            compet_id = new long?(Convert.ToInt64(strCompetId)),
-                            file_id = new long?(0L),
-                            is_win = new int?(0),
-                            paper_id = new long?(papers.paper_id),
+                            compet_id = Convert.ToInt64(strCompetId),
+                            file_id = 0,
+                            is_win = 0,
+                            paper_id = papers.paper_id,
                             rank = 0,
                             score = papers.score,
                             user_id = userId,
@@ -112,16 +111,16 @@ namespace JaltaNex.Web.Controllers.API
 
                     #endregion
 
-                    JavaScriptSerializer jsSerializer2 = new JavaScriptSerializer();
-                    Hashtable ht2 = new Hashtable();
-                    ht2["unit"] = comModel.unit;
-                    ht2["score"] = papers.score;
-                    ht2["rank"] = getTemporaryRank(Convert.ToInt64(strCdId), userId);
-                    ht2["lastnum"] = comModel.join_time - (times + 1);
-                    ht2["sillscore"] = comModel.quantity;
-                    ht2["jointime"] = comModel.join_time;
-                    ht2["nextflag"] = _bCompetDetails.GetModelList(" compet_id=" + Convert.ToInt64(strCompetId)).Max(c => c.cd_id) == Convert.ToInt64(strCdId);
-                    strRank = jsSerializer2.Serialize(ht2);
+                    JavaScriptSerializer jsSerializer = new JavaScriptSerializer();
+                    Hashtable ht = new Hashtable();
+                    ht["unit"] = comModel.unit;
+                    ht["score"] = papers.score;
+                    ht["rank"] = getTemporaryRank(Convert.ToInt64(strCdId), userId);
+                    ht["lastnum"] = comModel.join_time - (times + 1);
+                    ht["sillscore"] = comModel.quantity;
+                    ht["jointime"] = comModel.join_time;
+                    ht["nextflag"] = _bCompetDetails.GetModelList(" compet_id=" + Convert.ToInt64(strCompetId)).Max(c => c.cd_id) == Convert.ToInt64(strCdId);
+                    strRank = jsSerializer.Serialize(ht);
                     return new JObject(
                         new JProperty("head",
                             new JObject(

@@ -157,13 +157,13 @@ namespace JaltaNex.Web.Controllers.API
             #region 校验：缺少参数
             if (string.IsNullOrEmpty(ParamsBody.compet_id.ToString()))
             {
-                ThrowException(201, "缺少参数-{compet_id}");
+                ThrowException(ErrorCode.ParamError, "缺少参数-{compet_id}");
             }
             #endregion
             #region 校验：缺少参数
             if (string.IsNullOrEmpty(ParamsBody.cd_id.ToString()))
             {
-                ThrowException(201, "缺少参数-{cd_id}");
+                ThrowException(ErrorCode.ParamError, "缺少参数-{cd_id}");
             }
             #endregion
         }

@@ -118,8 +118,8 @@ namespace JaltaNex.Web.Controllers.API
             var compet = _bCompet.GetModel(competId);
             var competDetailsList = _bCompetDetails.GetModelList(" compet_id=" + competId + " order by exam_type");
             var competDetailsUsersList = _bCompetDetailsUsers.GetModelList(" compet_id='" + competId + "' and user_id ='" + uId.Replace("'", "''") + "'");
-            var competDetailsUsersList1 = _bCompetDetailsUsers.GetModelList(" compet_id='" + competId + "'");
-            var competDetailsList1 = new List<JObject>();
+            var allCompetDetailsUsersList = _bCompetDetailsUsers.GetModelList(" compet_id='" + competId + "'");
+            var detailList = new List<JObject>();
             if (compet != null)
             {
                 string pass = string.Empty;
@@ -135,9 +135,9 @@ namespace JaltaNex.Web.Controllers.API
                     var join_time = 0;
                     var times = 0;
 
-                    var comeDetailsUser = competDetailsUsersList.Where(a => a.cd_id == cd.cd_id).ToList();
+                    var competDetailsUser = competDetailsUsersList.Where(a => a.cd_id == cd.cd_id).ToList();
 
-                    if (competDetailsUsersList.Count() != 0 && comeDetailsUser.Count() != 0)
+                    if (competDetailsUsersList.Count() != 0 && competDetailsUser.Count() != 0)
                     {
                         join = 1;
 
@@ -145,7 +145,7 @@ namespace JaltaNex.Web.Controllers.API
                         {
                             if (DateTime.Compare(DateTime.Now, Convert.ToDateTime(cd.begin_time)) > 0)
                             {
-                                if (comeDetailsUser[0].score >= (decimal?)cd.quantity)//满分
+                                if (competDetailsUser[0].score >= cd.quantity)//满分
                                 {
                                     pass = pass + cd.exam_type + ",";
                                     num1++;
@@ -158,12 +158,12 @@ namespace JaltaNex.Web.Controllers.API
                         }
                         else if (competId == 10161)
                         {
-                            if (comeDetailsUser[0].score >= (decimal?)cd.quantity)//满分
+                            if (competDetailsUser[0].score >= cd.quantity)//满分
                             {
                                 pass = pass + cd.exam_type + ",";
                                 num1++;
                                 num++;
-                                comeDetailsUser[0].times = 10000;//让考试一过了时间，就不会考对应考试，而进入下一场考试。
+                                competDetailsUser[0].times = 10000;//让考试一过了时间，就不会考对应考试，而进入下一场考试。
                                 if (num1 == num)
                                 {
                                     pass = pass + (Convert.ToInt32(cd.exam_type) + 1).ToString() + ",";
@@ -172,7 +172,7 @@ namespace JaltaNex.Web.Controllers.API
                         }
                         else
                         {
-                            var detailsUser = competDetailsUsersList1.Where(a => a.cd_id == cd.cd_id).OrderByDescending(a => a.score).ThenBy(a => a.used_time);
+                            var detailsUser = allCompetDetailsUsersList.Where(a => a.cd_id == cd.cd_id).OrderByDescending(a => a.score).ThenBy(a => a.used_time);
                             tnum = detailsUser.Count();
                             if (cd.unit == "Rate" || cd.unit == "People")//按人数，百分比来通关
                             {
@@ -205,7 +205,7 @@ namespace JaltaNex.Web.Controllers.API
                             }
                             else//按分数来通关
                             {
-                                if (comeDetailsUser[0].score >= (decimal?)cd.quantity)//满分
+                                if (competDetailsUser[0].score >= cd.quantity)//满分
                                 {
                                     pass = pass + cd.exam_type + ",";
                                     num1++;
@@ -233,12 +233,12 @@ namespace JaltaNex.Web.Controllers.API
                     {
                         start = 2;
                     }
-                    if (cd.join_time != 0 && comeDetailsUser.Count != 0)
+                    if (cd.join_time != 0 && competDetailsUser.Count != 0)
                     {
-                        if (cd.join_time > comeDetailsUser[0].times)
+                        if (cd.join_time > competDetailsUser[0].times)
                         {
                             join_time = 1;
-                            times = Convert.ToInt32(cd.join_time) - Convert.ToInt32(comeDetailsUser[0].times);
+                            times = Convert.ToInt32(cd.join_time) - Convert.ToInt32(competDetailsUser[0].times);
                         }else
                         {
                             join_time = 0;
@@ -253,7 +253,7 @@ namespace JaltaNex.Web.Controllers.API
                
 
 
-                competDetailsList1.Add(new JObject(
+                detailList.Add(new JObject(
                  new JProperty("cd_id", cd.cd_id),
                  new JProperty("category_id", cd.category_id),
                  new JProperty("type_id", cd.type_id),
@@ -271,7 +271,7 @@ namespace JaltaNex.Web.Controllers.API
                  new JProperty("pass", pass),//通过的考试信息
                  new JProperty("takenum", takenum),//通过的考试信息
                  new JProperty("tnum", tnum),
-                 new JProperty("people", competDetailsUsersList1.Count(m => m.cd_id == cd.cd_id && m.score >= (decimal)0))//报名人数
+                 new JProperty("people", allCompetDetailsUsersList.Count(m => m.cd_id == cd.cd_id && m.score >= 0))//报名人数
                  ));
 
                 }
@@ -307,7 +307,7 @@ namespace JaltaNex.Web.Controllers.API
                      new JProperty("add_time", compet.add_time)
                     )
                    ),
-                   new JProperty("detail", competDetailsList1)
+                   new JProperty("detail", detailList)
                   )
                  )).ToString();
             }

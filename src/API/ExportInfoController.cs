@@ -20,8 +20,7 @@ namespace JaltaNex.Web.Controllers.API
         /// </summary>
         public MemoryStream export(DataTable dt, string competName, string sheetName = "全部数据", int beatNum = 10)
         {
-            NPOI.HSSF.UserModel.HSSFWorkbook hssfworkbook;
-            hssfworkbook = new NPOI.HSSF.UserModel.HSSFWorkbook();
+            NPOI.HSSF.UserModel.HSSFWorkbook hssfworkbook = new NPOI.HSSF.UserModel.HSSFWorkbook();
             NPOI.SS.UserModel.ISheet sheet1 = hssfworkbook.CreateSheet(sheetName);
             //创建一行Cell
             NPOI.SS.UserModel.IRow row = sheet1.CreateRow(0);
@@ -38,14 +37,14 @@ namespace JaltaNex.Web.Controllers.API
                 // column header
                 NPOI.SS.UserModel.IFont headerFont = hssfworkbook.CreateFont();
                 headerFont.FontName = "宋体";
-                headerFont.Boldweight = (short)12;
+                headerFont.Boldweight = 12;
                 NPOI.SS.UserModel.ICellStyle headerStyle = hssfworkbook.CreateCellStyle();
                 headerStyle.SetFont(headerFont);
                 // 单元格标题样式定义
                 NPOI.HSSF.UserModel.HSSFCellStyle titleStyle = (NPOI.HSSF.UserModel.HSSFCellStyle)hssfworkbook.CreateCellStyle();
                 NPOI.HSSF.UserModel.HSSFFont titleFont = (NPOI.HSSF.UserModel.HSSFFont)hssfworkbook.CreateFont();
                 titleFont.FontName = "宋体";
-                titleFont.Boldweight = (short)24;
+                titleFont.Boldweight = 24;
                 titleFont.FontHeightInPoints = 11;
                 titleStyle.SetFont(titleFont);
                 NPOI.HSSF.UserModel.HSSFCellStyle cellTitleStyle = (NPOI.HSSF.UserModel.HSSFCellStyle)hssfworkbook.CreateCellStyle();

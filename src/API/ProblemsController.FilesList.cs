@@ -47,10 +47,10 @@ namespace JaltaNex.Web.Controllers.API
                 if (System.Text.RegularExpressions.Regex.IsMatch(user_id, "0?(13|14|15|17|18)[0-9]{9}"))
                 {
                     string id = "";
-                    DataTable db = new JaltaNex.BLL.users().GetList(" mobile_phone='" + EscapeSqlLiteral(user_id) + "'").Tables[0];
-                    if (db != null && db.Rows.Count > 0)
+                    DataTable dt = new JaltaNex.BLL.users().GetList(" mobile_phone='" + EscapeSqlLiteral(user_id) + "'").Tables[0];
+                    if (dt != null && dt.Rows.Count > 0)
                     {
-                        id = db.Rows[0]["user_id"].ToString();
+                        id = dt.Rows[0]["user_id"].ToString();
                     }
                     // If no user has that phone, id stays "" and the filter becomes user_id='',
                     // which only matches rows with an empty user_id.
@@ -114,14 +114,14 @@ namespace JaltaNex.Web.Controllers.API
                         users = new JaltaNex.Model.users { user_id = model.user_id };
                     }
                 }
-                List<JaltaNex.Model.compet_details_users> modec = new JaltaNex.BLL.compet_details_users().GetModelList(" file_id=" + model.file_id + "");
+                List<JaltaNex.Model.compet_details_users> competUsers = new JaltaNex.BLL.compet_details_users().GetModelList(" file_id=" + model.file_id + "");
                 // Files with no compet_details_users row are left out of the result entirely.
-                if (modec != null && modec.Count > 0)
+                if (competUsers != null && competUsers.Count > 0)
                 {
                     // Only the first matching row supplies the rank and cd_id.
-                    int? rank = modec[0].rank;
-                    var modeccd = new JaltaNex.BLL.compet_details().GetModelList(" cd_id=" + modec[0].cd_id + "").FirstOrDefault();
-                    string examtype = modeccd?.exam_type;
+                    int? rank = competUsers[0].rank;
+                    var competDetail = new JaltaNex.BLL.compet_details().GetModelList(" cd_id=" + competUsers[0].cd_id + "").FirstOrDefault();
+                    string examtype = competDetail?.exam_type;
                     if (string.IsNullOrEmpty(users.real_name))
                     {
                         // The display name falls back to the mobile phone when real_name is empty.

@@ -24,7 +24,7 @@ namespace JaltaNex.Web.Controllers.API
                 // The pattern needs at least one digit, so an empty value also fails.
                 if (!reg.IsMatch(ParamsBody.compet_id.ToString()))
                 {
-                    ThrowException(201, @"缺少参数-{compet_id}");
+                    ThrowException(ErrorCode.ParamError, @"缺少参数-{compet_id}");
                 }
                 //cd_id
                 reg = new Regex(@"^\d+$");
@@ -34,7 +34,7 @@ namespace JaltaNex.Web.Controllers.API
                 {
                     if (!reg.IsMatch(ParamsBody.cd_id.ToString()))
                     {
-                        ThrowException(201, @"缺少参数-{cd_id}");
+                        ThrowException(ErrorCode.ParamError, @"缺少参数-{cd_id}");
                     }
                 }
             }

@@ -38,7 +38,7 @@ namespace JaltaNex.Web.Controllers.API
             // Every query is limited to exercise questions with status 6. Each optional clause
             // below ends in " and " so clauses can be chained, and the final trailing " and " is
             // trimmed before the query runs.
-            filter.Append(string.Format(" exercises = 1 and status={0} and ", 6));
+            filter.Append(string.Format(" exercises = 1 and status={0} and ", (int)StatusEnum.Published));
             if (!string.IsNullOrEmpty(types.ToString()))
                 filter.Append(string.Format(" [type_id] in ({0}) and ", Regex.Replace(types.ToString(), "[^0-9,]", "")));
             if (!string.IsNullOrEmpty(type_enum.ToString()))

@@ -10,6 +10,7 @@ using Newtonsoft.Json.Linq;
 using JaltaNex.Web;
 using JaltaNex.Model;
 using System.Data.SqlClient;
+using JaltaNex.Common;
 
 namespace JaltaNex.Web.Controllers.API
 {
@@ -29,7 +30,7 @@ namespace JaltaNex.Web.Controllers.API
                         );
             if (r1.IsMatch(ParamsBody.count.ToString()) == false)
             {
-                ThrowException(201, "缺少参数-{count}");
+                ThrowException(ErrorCode.ParamError, "缺少参数-{count}");
             }
             // Accepts whitespace only, one number, or comma-separated numbers with no spaces, e.g.
             // "1,12,3".
@@ -43,7 +44,7 @@ namespace JaltaNex.Web.Controllers.API
             // issue times.
             if (!r1.IsMatch((ParamsBody.types ?? string.Empty).ToString()) && ParamsBody.types != null)
             {
-                ThrowException(201, "格式错误-{types}");
+                ThrowException(ErrorCode.ParamError, "格式错误-{types}");
             }
             // The pattern is the whole value as one of the ProblemTypeEnum member names joined by
             // "|", built again on every call.
@@ -56,7 +57,7 @@ namespace JaltaNex.Web.Controllers.API
                 );
             if (r1.IsMatch(ParamsBody.type_enum.ToString()) == false)
             {
-                ThrowException(201, "缺少参数-{problem_type}");
+                ThrowException(ErrorCode.ParamError, "缺少参数-{problem_type}");
             }
             // Each item is one alphanumeric character, e.g. "A,b,3". "AB" is rejected.
             r1 = new Regex
@@ -65,7 +66,7 @@ namespace JaltaNex.Web.Controllers.API
                 );
             if (!r1.IsMatch((ParamsBody.letter ?? string.Empty).ToString()) && ParamsBody.letter != null)
             {
-                ThrowException(201, "格式错误-{letter}");
+                ThrowException(ErrorCode.ParamError, "格式错误-{letter}");
             }
             r1 = new Regex
                 (
@@ -73,7 +74,7 @@ namespace JaltaNex.Web.Controllers.API
                 );
             if (!r1.IsMatch((ParamsBody.read_level ?? string.Empty).ToString()) && ParamsBody.read_level != null)
             {
-                ThrowException(201, "格式错误-{read_level}");
+                ThrowException(ErrorCode.ParamError, "格式错误-{read_level}");
             }
             // Unlike the neighbouring fields, whitespace-only is rejected here.
             r1 = new Regex
@@ -83,7 +84,7 @@ namespace JaltaNex.Web.Controllers.API
                 );
             if (!r1.IsMatch((ParamsBody.status ?? string.Empty).ToString()) && ParamsBody.status != null)
             {
-                ThrowException(201, "格式错误-{status}");
+                ThrowException(ErrorCode.ParamError, "格式错误-{status}");
             }
             // Accepts yyyy-MM-dd or yyyy-MM-dd HH:mm:ss with a 24-hour clock, e.g. "2019-07-31
             // 23:05:00". Years start at 1000, and days 01-31 are allowed for any month.
@@ -94,12 +95,12 @@ namespace JaltaNex.Web.Controllers.API
                 );
             if (!r1.IsMatch((ParamsBody.issue_time1 ?? string.Empty).ToString()) && ParamsBody.issue_time1 != null)
             {
-                ThrowException(201, "格式错误-{issue_time1}");
+                ThrowException(ErrorCode.ParamError, "格式错误-{issue_time1}");
             }
             // Both bounds use the same pattern. Their order is not compared.
             if (!r1.IsMatch((ParamsBody.issue_time2 ?? string.Empty).ToString()) && ParamsBody.issue_time2 != null)
             {
-                ThrowException(201, "格式错误-{issue_time2}");
+                ThrowException(ErrorCode.ParamError, "格式错误-{issue_time2}");
             }
             r1 = new Regex
                 (
@@ -107,7 +108,7 @@ namespace JaltaNex.Web.Controllers.API
                 );
             if (r1.IsMatch(ParamsBody.is_random.ToString()) == false)
             {
-                ThrowException(201, "格式错误-{is_random}");
+                ThrowException(ErrorCode.ParamError, "格式错误-{is_random}");
             }
         }
     }
