@@ -203,7 +203,7 @@ namespace JaltaNex.Web.Controllers.Admin
                     for (int i = 0; i < count; i++)
                     {
                         row = sheet.CreateRow(i + 1);
-                        string xzr = "";
+                        string rightAnswer = "";
                         for (int j = 0; j < columncout; j++)
                         {
 
@@ -211,22 +211,22 @@ namespace JaltaNex.Web.Controllers.Admin
                             if (j == 17)
                             {
                                 JArray job = JArray.Parse(dt.Rows[i][j].ToString());
-                                string resutl = "";
+                                string optionsText = "";
                                 foreach (JObject cc in job)
                                 {
                                     if (cc["isright"].ToString() == "yes")
                                     {
-                                        xzr = cc["value"].ToString();
+                                        rightAnswer = cc["value"].ToString();
                                     }
-                                    resutl += cc["value"] + "|";
+                                    optionsText += cc["value"] + "|";
                                 }
 
-                                cell.SetCellValue(resutl);
+                                cell.SetCellValue(optionsText);
                             }
                             else if (j == 18)
                             {
-                                cell.SetCellValue(xzr);
-                                xzr = "";
+                                cell.SetCellValue(rightAnswer);
+                                rightAnswer = "";
                             }
                             else
                             {
@@ -273,26 +273,26 @@ namespace JaltaNex.Web.Controllers.Admin
                 //拼接请求链接
                 string strUrl = global::System.Configuration.ConfigurationManager.AppSettings["AccountApiUrl"];
 
-                string DUrl = "ACode=" + ACode + "&AppId=YOUR_APP_ID&Secret=YOUR_APP_SECRET&AllMenu=1";
+                string postData = "ACode=" + ACode + "&AppId=YOUR_APP_ID&Secret=YOUR_APP_SECRET&AllMenu=1";
 
-                string content = Common.InterfaceHelper.InterMethod(DUrl, strUrl, "POST");
-                JObject jcLog = JObject.Parse(content);
+                string content = Common.InterfaceHelper.InterMethod(postData, strUrl, "POST");
+                JObject response = JObject.Parse(content);
 
-                JToken jcLog2 = jcLog["AccInfo"];
-                string AuthMenu = jcLog2["AuthMenu"].ToString();
+                JToken accInfo = response["AccInfo"];
+                string AuthMenu = accInfo["AuthMenu"].ToString();
 
                 JavaScriptSerializer jc = new JavaScriptSerializer();
                 List<menu> list = jc.Deserialize<List<menu>>(AuthMenu);
 
-                Session["SessionManagerInfo"] = jcLog2["AccId"].ToString();
+                Session["SessionManagerInfo"] = accInfo["AccId"].ToString();
 
                 Dictionary<string, object> dic = new Dictionary<string, object>();
-                dic.Add("Id", jcLog2["AccId"].ToString());
-                dic.Add("AdminId", jcLog2["Account"].ToString());
-                dic.Add("AdminType", jcLog2["IsSysAdmin"].ToString());
+                dic.Add("Id", accInfo["AccId"].ToString());
+                dic.Add("AdminId", accInfo["Account"].ToString());
+                dic.Add("AdminType", accInfo["IsSysAdmin"].ToString());
                 dic.Add("AuthMenu", list);
-                dic.Add("RoleName", jcLog2["Name"].ToString());
-                dic.Add("OrgId", jcLog2["OrgId"].ToString());
+                dic.Add("RoleName", accInfo["Name"].ToString());
+                dic.Add("OrgId", accInfo["OrgId"].ToString());
 
                 Session["SessionManagerInfo"] = dic;
 
@@ -315,7 +315,7 @@ namespace JaltaNex.Web.Controllers.Admin
             var sessionvalue = Session["SessionManagerInfo"] as Dictionary<string, object>;
             if (sessionvalue != null)
             {
-                sys_log Remove = new sys_log
+                sys_log logoutLog = new sys_log
                 {
                     action_type = ActionEnum.退出系统.ToString(),
                     admin_id = sessionvalue["AdminId"].ToString(),
@@ -324,7 +324,7 @@ namespace JaltaNex.Web.Controllers.Admin
                     add_time = DateTime.Parse(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"))
                 };
 
-                new BLL.sys_log().Add(Remove);
+                new BLL.sys_log().Add(logoutLog);
             }
 
             Session["SessionManagerInfo"] = "";

@@ -24,7 +24,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
             JArray ja = new JArray();
             for (int i = 0; i < dt.Rows.Count; i++)
             {
-                JObject juser = new JObject(new JProperty("id", Convert.ToInt32(dt.Rows[i]["id"])),
+                JObject logItem = new JObject(new JProperty("id", Convert.ToInt32(dt.Rows[i]["id"])),
                         new JProperty("compet_id", Convert.ToInt32(dt.Rows[i]["compet_id"])),
                         new JProperty("user_id", dt.Rows[i]["user_id"]),
                         new JProperty("group_id", dt.Rows[i]["group_id"]),
@@ -33,7 +33,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                         new JProperty("add_time", dt.Rows[i]["add_time"]),
                         new JProperty("title", dt.Rows[i]["title"]));
                 
-                ja.Add(juser);
+                ja.Add(logItem);
             }
             Response.ContentType = "text/json";
             return ja.ToString();
@@ -43,10 +43,10 @@ namespace JaltaNex.Web.Controllers.Admin.Content
         {
             ids = ids.TrimEnd(',');
             int  success = 0;
-            string[] bb = ids.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-            for (int i = 0; i < bb.Length; i++)
+            string[] idArray = ids.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            for (int i = 0; i < idArray.Length; i++)
             {
-                new BLL.cy_compet_log().Delete(long.Parse(bb[i]));
+                new BLL.cy_compet_log().Delete(long.Parse(idArray[i]));
                 success++;
             }
 

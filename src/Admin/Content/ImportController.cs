@@ -202,9 +202,9 @@ namespace JaltaNex.Web.Controllers.Admin.Content
         }
         public string RemoveData()
         {
-            var checkItem = Requests.GetFormString("Querstion");
-            int isChecked = 0;
-            var ids = checkItem.TrimEnd(',').Split(',');
+            var checkedIds = Requests.GetFormString("Querstion");
+            int removedCount = 0;
+            var ids = checkedIds.TrimEnd(',').Split(',');
             DataTable dt = HttpContext.Cache["importData"] as DataTable;
             if (dt != null)
             {
@@ -221,7 +221,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                     if (ids.Contains(dataIds[i].ToString()))
                     {
                         dt.Rows.RemoveAt(i);
-                        isChecked++;
+                        removedCount++;
 
                     }
 
@@ -230,7 +230,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
 
                 HttpContext.Cache.Insert("importData", dt, null, global::System.Web.Caching.Cache.NoAbsoluteExpiration, TimeSpan.FromSeconds(60));
             }
-            return new JObject(new JProperty("Success", isChecked)).ToString();
+            return new JObject(new JProperty("Success", removedCount)).ToString();
         }
         public string SaveData()
         {
@@ -252,10 +252,10 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                 for (int i = 0; i < list.Count; i++)
                 {
                     //根据MODEL数据进行添加操作
-                    string strol = "[";
+                    string optionJson = "[";
                     if (dt.Rows[i]["答案(用|符号隔开)"].ToString().IndexOf('|') < 0)
                     {
-                        strol += "{\"key\":'1',\"value\":'"
+                        optionJson += "{\"key\":'1',\"value\":'"
                             + HttpUtility.JavaScriptStringEncode(dt.Rows[i]["答案(用|符号隔开)"].ToString())
                             + "',\"isright\":'" + "yes" + "'},";
                     }
@@ -266,24 +266,24 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                         {
                             if (res[j] == dt.Rows[i]["正确答案"].ToString())
                             {
-                                strol += "{\"key\":'" + (j + 1) + "',\"value\":'"
+                                optionJson += "{\"key\":'" + (j + 1) + "',\"value\":'"
                                     + HttpUtility.JavaScriptStringEncode(res[j]) + "',\"isright\":'" + "yes" + "'},";
                             }
                             else
                             {
-                                strol += "{\"key\":'" + (j + 1) + "',\"value\":'"
+                                optionJson += "{\"key\":'" + (j + 1) + "',\"value\":'"
                                      + HttpUtility.JavaScriptStringEncode(res[j]) + "',\"isright\":'" + "no" + "'},";
                             }
                         }
                     }
 
-                    strol = strol.TrimEnd(',') + "]";
+                    optionJson = optionJson.TrimEnd(',') + "]";
                     var id = new JaltaNex.BLL.questions().Add(list[i]);//题目数据导入
-                    var question_opModel = new question_option();
-                    question_opModel.question_id = id;
-                    question_opModel.option = strol;
-                    var id1 = id > 0 ? new JaltaNex.BLL.question_option().Add(question_opModel) : 0;//题目选项数据导入
-                    if (id > 0 && id1 > 0)
+                    var optionModel = new question_option();
+                    optionModel.question_id = id;
+                    optionModel.option = optionJson;
+                    var optionId = id > 0 ? new JaltaNex.BLL.question_option().Add(optionModel) : 0;//题目选项数据导入
+                    if (id > 0 && optionId > 0)
                     {
                         SuccessRowNum++;
                     }
@@ -337,22 +337,22 @@ namespace JaltaNex.Web.Controllers.Admin.Content
 
                 if (row["难度"] != null && row["难度"].ToString() != "")
                 {
-                    if (row["难度"].ToString().Equals("入门")) { model.star_level = 1; }
-                    else if (row["难度"].ToString().Equals("简单")) { model.star_level = 2; }
-                    else if (row["难度"].ToString().Equals("正常")) { model.star_level = 3; }
-                    else if (row["难度"].ToString().Equals("困难")) { model.star_level = 4; }
-                    else if (row["难度"].ToString().Equals("专业")) { model.star_level = 5; }
+                    if (row["难度"].ToString().Equals("入门")) { model.star_level = (int)DifficultyEnum.入门; }
+                    else if (row["难度"].ToString().Equals("简单")) { model.star_level = (int)DifficultyEnum.简单; }
+                    else if (row["难度"].ToString().Equals("正常")) { model.star_level = (int)DifficultyEnum.正常; }
+                    else if (row["难度"].ToString().Equals("困难")) { model.star_level = (int)DifficultyEnum.困难; }
+                    else if (row["难度"].ToString().Equals("专业")) { model.star_level = (int)DifficultyEnum.专业; }
 
                 }
                 if (row["习题显示"] != null && row["习题显示"].ToString() != "")
                 {
                     model.exercises = (row["习题显示"].ToString().Contains("是")) ? 1 : 0;
                 }
-                model.status = 6;
-                model.score = int.Parse("10");
-                model.issue_time = global::System.DateTime.Parse(global::System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
-                model.add_time = global::System.DateTime.Parse(global::System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
-                model.update_time = global::System.DateTime.Parse(global::System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+                model.status = (int)StatusEnum.Published;
+                model.score = 10;
+                model.issue_time = DateTime.Parse(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+                model.add_time = DateTime.Parse(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+                model.update_time = DateTime.Parse(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
             }
             return model;
         }
@@ -375,10 +375,10 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                 for (int i = 0; i < dataTable.Rows.Count; i++)
                 {
                     //根据答案生成对应的选项内容
-                    string strol = "[";
+                    string optionJson = "[";
                     if (dataTable.Rows[i]["答案(用|符号隔开)"].ToString().IndexOf('|') < 0)
                     {
-                        strol += "{\"key\":'1',\"value\":'"
+                        optionJson += "{\"key\":'1',\"value\":'"
                           + HttpUtility.JavaScriptStringEncode(dataTable.Rows[i]["答案(用|符号隔开)"].ToString())
                           + "',\"isright\":'" + "yes" + "'},";
                     }
@@ -389,18 +389,18 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                         {
                             if (res[j] == dataTable.Rows[i]["正确答案"].ToString())
                             {
-                                strol += "{\"key\":'" + (j + 1) + "',\"value\":'"
+                                optionJson += "{\"key\":'" + (j + 1) + "',\"value\":'"
                                     + HttpUtility.JavaScriptStringEncode(res[j]) + "',\"isright\":'" + "yes" + "'},";
                             }
                             else
                             {
-                                strol += "{\"key\":'" + (j + 1) + "',\"value\":'"
+                                optionJson += "{\"key\":'" + (j + 1) + "',\"value\":'"
                                      + HttpUtility.JavaScriptStringEncode(res[j]) + "',\"isright\":'" + "no" + "'},";
                             }
                         }
                     }
 
-                    strol = strol.TrimEnd(',') + "]";
+                    optionJson = optionJson.TrimEnd(',') + "]";
 
                     jsonArray.Add(new JObject(
                         new JProperty("id", i + 1),
@@ -409,7 +409,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                         new JProperty("type_enum", dataTable.Rows[i]["题型"]),
                         new JProperty("star_level", dataTable.Rows[i]["难度"]),
                         new JProperty("tags", dataTable.Rows[i]["相关标签"]),
-                        new JProperty("val", strol)
+                        new JProperty("val", optionJson)
                         ));
                 }
 

@@ -86,31 +86,31 @@ namespace JaltaNex.Web.Controllers.Admin.Content
             model.price = decimal.Parse(fc["txt_price"]);
             model.star_level = int.Parse(fc["sel_star_level"]);
             model.update_time = DateTime.Parse(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
-            model.status = Convert.ToInt16(Common.Enums.StatusEnum.Unsubmitted);
+            model.status = (int)Common.Enums.StatusEnum.Unsubmitted;
             model.type_enum = fc["sel_type_enum"];
 
             question_option questionOp = new question_option();
-            string optionrandom = fc["question_options"];
+            string rightOption = fc["question_options"];
             string value = "no";
             string optionvalue = "[";
             if (!string.IsNullOrEmpty(fc["txt_options_1"]))
             {
-                value = optionrandom == "1" ? "yes" : "no";
+                value = rightOption == "1" ? "yes" : "no";
                 optionvalue += "{\"key\":1,\"value\":\"" + HttpUtility.JavaScriptStringEncode(fc["txt_options_1"]) + "\",\"isright\":\"" + value + "\"},";
             }
             if (!string.IsNullOrEmpty(fc["txt_options_2"]))
             {
-                value = optionrandom == "2" ? "yes" : "no";
+                value = rightOption == "2" ? "yes" : "no";
                 optionvalue += "{\"key\":2,\"value\":\"" + HttpUtility.JavaScriptStringEncode(fc["txt_options_2"]) + "\",\"isright\":\"" + value + "\"},";
             }
             if (!string.IsNullOrEmpty(fc["txt_options_3"]))
             {
-                value = optionrandom == "3" ? "yes" : "no";
+                value = rightOption == "3" ? "yes" : "no";
                 optionvalue += "{\"key\":3,\"value\":\"" + HttpUtility.JavaScriptStringEncode(fc["txt_options_3"]) + "\",\"isright\":\"" + value + "\"},";
             }
             if (!string.IsNullOrEmpty(fc["txt_options_4"]))
             {
-                value = optionrandom == "4" ? "yes" : "no";
+                value = rightOption == "4" ? "yes" : "no";
                 optionvalue += "{\"key\":4,\"value\":\"" + HttpUtility.JavaScriptStringEncode(fc["txt_options_4"]) + "\",\"isright\":\"" + value + "\"},";
             }
 
@@ -119,26 +119,26 @@ namespace JaltaNex.Web.Controllers.Admin.Content
             questionOp.option = optionvalue;
 
 
-            var countResult = _questions.Add(model);
-            if (countResult>0)
+            var questionId = _questions.Add(model);
+            if (questionId>0)
             {
-                questionOp.question_id = countResult;
+                questionOp.question_id = questionId;
                 new BLL.question_option().Add(questionOp);
             }
             //插入log表
             Dictionary<string, object> userItem = Session["SessionManagerInfo"] as Dictionary<string, object>;
             if (userItem != null)
             {
-                question_log loginlogModel = new question_log
+                question_log questionLog = new question_log
                 {
                     action = Common.Enums.ActionEnum.Add.ToString(),
                     add_time = DateTime.Now,
-                    question_id = countResult.ToString(),
+                    question_id = questionId.ToString(),
                     description = userItem["AdminId"].ToString() + "添加了" + model.question,
                     user_id=userItem["AdminId"].ToString(),
                     group_id= userItem["OrgId"].ToString()
                 };
-                new BLL.question_log().Add(loginlogModel);
+                new BLL.question_log().Add(questionLog);
             }
                 return RedirectToAction("List");
         }
@@ -220,31 +220,31 @@ namespace JaltaNex.Web.Controllers.Admin.Content
             questions.price = decimal.Parse(fc["price"]);
             questions.star_level = int.Parse(fc["star_level"]);
             questions.update_time = DateTime.Parse(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
-            questions.status = Convert.ToInt16(Common.Enums.StatusEnum.Unsubmitted);
+            questions.status = (int)Common.Enums.StatusEnum.Unsubmitted;
             questions.type_enum= fc["type_enum"];
             questions.question_id = long.Parse(fc["question_id"]);
 
-            string optionrandom = fc["question_options"];
+            string rightOption = fc["question_options"];
             string value = "no";
             string optionvalue = "[";
             if (!string.IsNullOrEmpty(fc["txt_options_1"]))
             {
-                value = optionrandom == "1" ? "yes" : "no";
+                value = rightOption == "1" ? "yes" : "no";
                 optionvalue += "{\"key\":1,\"value\":\"" + HttpUtility.JavaScriptStringEncode(fc["txt_options_1"]) + "\",\"isright\":\"" + value + "\"},";
             }
             if (!string.IsNullOrEmpty(fc["txt_options_2"]))
             {
-                value = optionrandom == "2" ? "yes" : "no";
+                value = rightOption == "2" ? "yes" : "no";
                 optionvalue += "{\"key\":2,\"value\":\"" + HttpUtility.JavaScriptStringEncode(fc["txt_options_2"]) + "\",\"isright\":\"" + value + "\"},";
             }
             if (!string.IsNullOrEmpty(fc["txt_options_3"]))
             {
-                value = optionrandom == "3" ? "yes" : "no";
+                value = rightOption == "3" ? "yes" : "no";
                 optionvalue += "{\"key\":3,\"value\":\"" + HttpUtility.JavaScriptStringEncode(fc["txt_options_3"]) + "\",\"isright\":\"" + value + "\"},";
             }
             if (!string.IsNullOrEmpty(fc["txt_options_4"]))
             {
-                value = optionrandom == "4" ? "yes" : "no";
+                value = rightOption == "4" ? "yes" : "no";
                 optionvalue += "{\"key\":4,\"value\":\"" + HttpUtility.JavaScriptStringEncode(fc["txt_options_4"]) + "\",\"isright\":\"" + value + "\"},";
             }
 
@@ -265,7 +265,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
             Dictionary<string, object> userItem = Session["SessionManagerInfo"] as Dictionary<string, object>;
             if (userItem != null)
             {
-                question_log loginlogModel = new question_log
+                question_log questionLog = new question_log
                 {
                     action = Common.Enums.ActionEnum.Update.ToString(),
                     add_time = DateTime.Now,
@@ -274,7 +274,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                     user_id = userItem["AdminId"].ToString(),
                     group_id = userItem["OrgId"].ToString()
                 };
-                new BLL.question_log().Add(loginlogModel);
+                new BLL.question_log().Add(questionLog);
             }
 
             return RedirectToAction("List");
@@ -293,7 +293,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
             Dictionary<string, object> userItem = Session["SessionManagerInfo"] as Dictionary<string, object>;
             if (userItem != null)
             {
-                question_log loginlogModel = new question_log
+                question_log questionLog = new question_log
                 {
                     action = Common.Enums.ActionEnum.Delete.ToString(),
                     add_time = DateTime.Now,
@@ -302,7 +302,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                     user_id = userItem["AdminId"].ToString(),
                     group_id = userItem["OrgId"].ToString()
                 };
-                new BLL.question_log().Add(loginlogModel);
+                new BLL.question_log().Add(questionLog);
             }
 
             if (new BLL.question_option().Delete(optionId)) {
@@ -335,7 +335,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                 Dictionary<string, object> userItem = Session["SessionManagerInfo"] as Dictionary<string, object>;
                 if (userItem != null)
                 {
-                    question_log loginlogModel = new question_log
+                    question_log questionLog = new question_log
                     {
                         action = Common.Enums.ActionEnum.Delete.ToString(),
                         add_time = DateTime.Now,
@@ -344,7 +344,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                         user_id = userItem["AdminId"].ToString(),
                         group_id = userItem["OrgId"].ToString()
                     };
-                    new BLL.question_log().Add(loginlogModel);
+                    new BLL.question_log().Add(questionLog);
                 }
                 b &= new BLL.question_option().Delete(optionId);
             }
@@ -468,7 +468,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                 questions questionmodel = new BLL.questions().GetModel(long.Parse(stsArray[i]));
                 if (questionmodel != null)
                 {
-                    questionmodel.status = Convert.ToInt16(Common.Enums.StatusEnum.Examined);
+                    questionmodel.status = (int)Common.Enums.StatusEnum.Examined;
                     b = new BLL.questions().Update(questionmodel);
                 }
             }

@@ -44,7 +44,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                 Response.Write("<script>alert('输入格式有误！')</script>");
                 return View("Add");
             }
-            string id = Request.Form["actionEnum"];
+            string action = Request.Form["actionEnum"];
             if (CheckStages(stagelist.title, stagelist.id, stagelist.ssOrganization))
             {
                 Response.Write("<script>alert('阶段名称已存在！请重试')</script>");
@@ -55,7 +55,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                 Response.Write("<script>alert('此排序已存在！请重试')</script>");
                 return View("List");
             }
-            if (id == ActionEnum.Add.ToString())
+            if (action == ActionEnum.Add.ToString())
             {
                 JaltaNex.Model.stage stagemodel = new JaltaNex.Model.stage
                 {

@@ -40,7 +40,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
 
             List<Model.compet_details> cdlist = new BLL.compet_details().GetModelLists("ccd.compet_id=" + id + " order by cs.sort");//查询修改的大赛详情
             List<Model.compet_details> nlist = new List<Model.compet_details>();
-            string sGroupId = id > 0 ? _compet.group_id : @Session["SessionGroupInfo"] == null ? "" : @Session["SessionGroupInfo"].ToString();
+            string sGroupId = id > 0 ? _compet.group_id : Session["SessionGroupInfo"] == null ? "" : Session["SessionGroupInfo"].ToString();
             var strdata = ExamType(sGroupId);//获取考级
             if (!String.IsNullOrEmpty(strdata))
             {
@@ -144,27 +144,27 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                 }
 
                 //获取之前存在的阶段
-                ArrayList cdate = new ArrayList();
-                foreach (Model.compet_details CODE in cdlist)
+                ArrayList oldStages = new ArrayList();
+                foreach (Model.compet_details detail in cdlist)
                 {
-                    cdate.Add(CODE.exam_type);
+                    oldStages.Add(detail.exam_type);
                 }
-                ArrayList cdata = new ArrayList();
-                cdata.AddRange(strArrStage);
+                ArrayList newStages = new ArrayList();
+                newStages.AddRange(strArrStage);
 
                 q = 0;
-                int Count = cdate.Count - cdata.Count;
+                int Count = oldStages.Count - newStages.Count;
                 Dictionary<string, string> dic = new Dictionary<string, string>();
                 if (Count > 0)//如果之前的阶段大于现在阶段，所以有删除操作，也可能有增加和修改
                 {
-                    foreach (var item in cdate)
+                    foreach (var item in oldStages)
                     {
                         if (!dic.ContainsKey(item.ToString()))
                         {
                             dic.Add(item.ToString(), ActionEnum.Delete.ToString());
                         }
                     }
-                    foreach (var item in cdata)
+                    foreach (var item in newStages)
                     {
                         if (dic.ContainsKey(item.ToString()))
                         {
@@ -178,14 +178,14 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                 }
                 else if (Count == 0)//阶段数相同：修改，换了阶段时删除旧的、增加新的
                 {
-                    foreach (var item in cdate)
+                    foreach (var item in oldStages)
                     {
                         if (!dic.ContainsKey(item.ToString()))
                         {
-                            dic.Add(item.ToString(), cdata.Contains(item) ? ActionEnum.Edit.ToString() : ActionEnum.Delete.ToString());
+                            dic.Add(item.ToString(), newStages.Contains(item) ? ActionEnum.Edit.ToString() : ActionEnum.Delete.ToString());
                         }
                     }
-                    foreach (var item in cdata)
+                    foreach (var item in newStages)
                     {
                         if (!dic.ContainsKey(item.ToString()))
                         {
@@ -196,14 +196,14 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                 }
                 else//之前的阶段少于现在阶段：增加和修改，也可能有删除
                 {
-                    foreach (var item in cdata)
+                    foreach (var item in newStages)
                     {
                         if (!dic.ContainsKey(item.ToString()))
                         {
                             dic.Add(item.ToString(), ActionEnum.Add.ToString());
                         }
                     }
-                    foreach (var item in cdate)
+                    foreach (var item in oldStages)
                     {
                         if (dic.ContainsKey(item.ToString()))
                         {
@@ -298,7 +298,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
             _compet.gender_limit = fc["gender_limit"];
             _compet.contents = fc["contents"];
             _compet.group_id = fc["group_id"];
-            _compet.templet_id = 2;
+            _compet.templet_id = (int)CompetTemplateEnum.Wisdom;
             _compet.add_time = DateTime.Parse(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
             _compet.is_forged = Convert.ToInt32(fc["is_forged"]);
             _compet.is_rank = Convert.ToInt32(fc["is_rank"]);
@@ -375,8 +375,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                 dr["group_name"] = tab.Rows.Count > 0 ? tab.Rows[0]["OrgName"].ToString() : "未知";
             }
             Response.ContentType = "text/json";
-            string htmlstr = ExpandMethod.ToJson(dt);
-            return htmlstr;
+            return ExpandMethod.ToJson(dt);
         }
 
         /// <summary>
@@ -471,7 +470,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
             MemoryStream ms = new MemoryStream();
             bmp.Save(ms, global::System.Drawing.Imaging.ImageFormat.Gif);
 
-            string strRamNum = global::System.DateTime.Now.ToFileTime().ToString();
+            string strRamNum = DateTime.Now.ToFileTime().ToString();
             string path = Server.MapPath("~") + "Upload/QRImages/" + strRamNum + ".jpg";
 
             string dirPath = Server.MapPath("~") + "Upload/QRImages/";
@@ -495,30 +494,30 @@ namespace JaltaNex.Web.Controllers.Admin.Content
         [ValidateInput(false)]
         public string GetLetter(string word, string word1)
         {
-            string bookLetters = string.Empty;
-            string bookCharacter = string.Empty;
+            string competLetters = string.Empty;
+            string competNumber = string.Empty;
             if (!string.IsNullOrEmpty(word))
             {
-                bookLetters = Utils.GetPinyinCode(word, true).Replace(" ", "").Replace("-", "") + Utils.GetPinyinCode(word1, true).Replace(" ", "").Replace("-", "");
-                DataTable tab = new BLL.compet().GetList(" number like'" + bookLetters.Replace("'", "''") + "%'").Tables[0];
+                competLetters = Utils.GetPinyinCode(word, true).Replace(" ", "").Replace("-", "") + Utils.GetPinyinCode(word1, true).Replace(" ", "").Replace("-", "");
+                DataTable tab = new BLL.compet().GetList(" number like'" + competLetters.Replace("'", "''") + "%'").Tables[0];
                 if (tab != null)
                 {
                     if (tab.Rows.Count == 0)
                     {
-                        bookCharacter = Utils.DropHTML(bookLetters);
+                        competNumber = Utils.DropHTML(competLetters);
                     }
                     else
                     {
-                        bookCharacter += Utils.DropHTML(bookLetters + tab.Rows.Count);
+                        competNumber += Utils.DropHTML(competLetters + tab.Rows.Count);
                     }
                 }
                 else
                 {
-                    bookCharacter = bookLetters;
+                    competNumber = competLetters;
                 }
 
             }
-            return bookCharacter;
+            return competNumber;
         }
 
         /// <summary>
@@ -591,8 +590,8 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                     state = byte.Parse(dataTable.Rows[i]["state"].ToString()),
                     exam_type = new BLL.stage().GetModel(Int64.Parse(dataTable.Rows[i]["exam_type"].ToString())).title,
                     score = decimal.Parse(dataTable.Rows[i]["score"].ToString()),
-                    is_win = CalculateExamTime(DateTime.Parse(dataTable.Rows[i]["begin_time"].ToString()), DateTime.Parse(dataTable.Rows[i]["end_time"].ToString()), Convert.ToInt32(byte.Parse(dataTable.Rows[i]["is_win"].ToString()))),
-                    rank = CalculateExamTime(DateTime.Parse(dataTable.Rows[i]["begin_time"].ToString()), DateTime.Parse(dataTable.Rows[i]["end_time"].ToString()), Convert.ToInt32(int.Parse(dataTable.Rows[i]["rank"].ToString()))),
+                    is_win = CalculateExamTime(DateTime.Parse(dataTable.Rows[i]["begin_time"].ToString()), DateTime.Parse(dataTable.Rows[i]["end_time"].ToString()), byte.Parse(dataTable.Rows[i]["is_win"].ToString())),
+                    rank = CalculateExamTime(DateTime.Parse(dataTable.Rows[i]["begin_time"].ToString()), DateTime.Parse(dataTable.Rows[i]["end_time"].ToString()), int.Parse(dataTable.Rows[i]["rank"].ToString())),
                     used_time = decimal.Parse(dataTable.Rows[i]["used_time"].ToString())
                 };
                 competDetailsUsersList.Add(item);
@@ -832,8 +831,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                     return destFile;
                 }
                 string strRamNum = DateTime.Now.Year + DateTime.Now.Month + DateTime.Now.Day + Utils.Number(10) + @"." + extension;
-                string sfilePath;
-                sfilePath = Path.Combine(Request.MapPath(@"~/Upload/" + _competCategory + "/" + DateTime.Now.Date.ToString("yyyy-MM-dd")), Path.GetFileName(strRamNum));
+                string sfilePath = Path.Combine(Request.MapPath(@"~/Upload/" + _competCategory + "/" + DateTime.Now.Date.ToString("yyyy-MM-dd")), Path.GetFileName(strRamNum));
 
                 if (!Directory.Exists(Request.MapPath(@"~/Upload/" + _competCategory + "/" + DateTime.Now.Date.ToString("yyyy-MM-dd"))))
                 {
@@ -1022,8 +1020,7 @@ namespace JaltaNex.Web.Controllers.Admin.Content
                 dr["group_name"] = tab.Rows.Count > 0 ? tab.Rows[0]["OrgName"].ToString() : "未知";
             }
             Response.ContentType = "text/json";
-            string htmlstr = ExpandMethod.ToJson(dt);
-            return htmlstr;
+            return ExpandMethod.ToJson(dt);
         }
     }
 }

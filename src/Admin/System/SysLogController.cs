@@ -39,24 +39,24 @@ namespace JaltaNex.Web.Controllers.Admin.System
         {
             var data = Request.Form["ids"];
             int success = 0;
-            string[] bb = ids.Split(',');
+            string[] idArray = ids.Split(',');
 
             Dictionary<string, object> sessionvalue = Session["SessionManagerInfo"] as Dictionary<string, object>;
 
-            sys_log Remove = new sys_log();
-            Remove.action_type = ActionEnum.删除.ToString();
-            Remove.admin_id = sessionvalue["AdminId"].ToString();
-            Remove.description = sessionvalue["AdminId"].ToString() + "删除了系统日志";
-            Remove.login_ip = GetAddressIp();
-            Remove.add_time = DateTime.Parse(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+            sys_log deleteLog = new sys_log();
+            deleteLog.action_type = ActionEnum.删除.ToString();
+            deleteLog.admin_id = sessionvalue["AdminId"].ToString();
+            deleteLog.description = sessionvalue["AdminId"].ToString() + "删除了系统日志";
+            deleteLog.login_ip = GetAddressIp();
+            deleteLog.add_time = DateTime.Parse(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
 
-            for (int i = 0; i < bb.Length; i++)
+            for (int i = 0; i < idArray.Length; i++)
             {
-                new BLL.sys_log().Delete(long.Parse(bb[i]));
+                new BLL.sys_log().Delete(long.Parse(idArray[i]));
                 success++;
             }
 
-            new BLL.sys_log().Add(Remove);
+            new BLL.sys_log().Add(deleteLog);
 
             JObject json = new JObject(new JProperty("Succsee", success));
 
