@@ -14,13 +14,13 @@ namespace JaltaNex.BLL
         /// <summary>
         /// 题目及其选项（JSON）、类型名称和分类名称；q 为题目（类型列改名，使 type_id 只指 t），t 为类型；top 为 0 时取全部
         /// </summary>
-        public DataSet GetListOfQuestionsAndAnswer(int top, string strWhere, string filedOrder)
+        public DataSet GetListOfQuestionsAndAnswer(int top, string strWhere, string orderBy)
         {
             return DbHelperSQL.Query("select " + (top > 0 ? "top " + top + " " : "")
                 + "q.question_id,q.category_id,t.type_id,q.type_enum,q.question,q.link_url,q.tags,q.letter,q.read_level,q.hits,q.price,q.star_level,q.status,q.score,q.exercises,q.issue_time,q.add_time,q.update_time,"
                 + "o.[option],t.title as type_title,c.title as catagory_title from (select question_id,category_id,type_id as question_type_id,type_enum,question,link_url,tags,letter,read_level,hits,price,star_level,status,score,exercises,issue_time,add_time,update_time from questions) q"
                 + " left join types t on t.type_id=q.question_type_id left join question_option o on o.question_id=q.question_id left join category c on c.category_id=q.category_id"
-                + Where(strWhere) + " order by " + filedOrder);
+                + Where(strWhere) + " order by " + orderBy);
         }
 
         /// <summary>

@@ -142,16 +142,16 @@ namespace JaltaNex.Common
         /// 去掉末尾的指定字符串（如拼接条件后多出的 " and "）；末尾不是它时原样返回
         /// </summary>
         /// <param name="str">原字符串，null 返回空字符串</param>
-        /// <param name="strChar">要去掉的结尾</param>
-        public static string DelLastChar(string str, string strChar)
+        /// <param name="suffix">要去掉的结尾</param>
+        public static string DelLastChar(string str, string suffix)
         {
             if (string.IsNullOrEmpty(str))
             {
                 return string.Empty;
             }
-            if (!string.IsNullOrEmpty(strChar) && str.EndsWith(strChar, StringComparison.Ordinal))
+            if (!string.IsNullOrEmpty(suffix) && str.EndsWith(suffix, StringComparison.Ordinal))
             {
-                return str.Substring(0, str.Length - strChar.Length);
+                return str.Substring(0, str.Length - suffix.Length);
             }
             return str;
         }
