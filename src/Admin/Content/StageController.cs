@@ -95,19 +95,19 @@ namespace JaltaNex.Web.Controllers.Admin.Content
         public string GetStageList()
         {
             Dictionary<string, object> manager = Session["SessionManagerInfo"] as Dictionary<string, object>;
-            string affilicat = "";
+            string orgFilter = "";
             if (manager["AdminType"].ToString() != "1")
             {
-                affilicat = " and ssOrganization='" + manager["OrgId"] + "' ";
+                orgFilter = " and ssOrganization='" + manager["OrgId"] + "' ";
             }
 
 
-            DataTable dt = new JaltaNex.BLL.stage().GetList("isDel=0 and ssCompet='Wisdom'" + affilicat+ " order by ssOrganization,sort").Tables[0];
+            DataTable dt = new JaltaNex.BLL.stage().GetList("isDel=0 and ssCompet='Wisdom'" + orgFilter+ " order by ssOrganization,sort").Tables[0];
             dt.Columns.Add("group_name", typeof(string));
             foreach (DataRow dr in dt.Rows)
             {
-                DataTable OrgName = new JaltaNex.BLL.library().GetLibOrgName("OrgId='" + EscapeSql(dr["ssOrganization"].ToString()) + "' and Status=0");
-                dr["group_name"] = OrgName.Rows.Count > 0 ? OrgName.Rows[0]["OrgName"].ToString() : "未知";
+                DataTable orgTable = new JaltaNex.BLL.library().GetLibOrgName("OrgId='" + EscapeSql(dr["ssOrganization"].ToString()) + "' and Status=0");
+                dr["group_name"] = orgTable.Rows.Count > 0 ? orgTable.Rows[0]["OrgName"].ToString() : "未知";
             }
             Response.ContentType = "text/json";
             return dt.ToJson();
@@ -209,18 +209,18 @@ namespace JaltaNex.Web.Controllers.Admin.Content
         public string GetRecycleStageList()
         {
             Dictionary<string, object> manager = Session["SessionManagerInfo"] as Dictionary<string, object>;
-            string affilicat = "";
+            string orgFilter = "";
             if (manager["AdminType"].ToString() != "1")
             {
-                affilicat = " and ssOrganization='" + manager["OrgId"] + "' ";
+                orgFilter = " and ssOrganization='" + manager["OrgId"] + "' ";
             }
 
-            DataTable dt = new JaltaNex.BLL.stage().GetList("isDel=1 and ssCompet='Wisdom'"+ affilicat+ " order by ssOrganization,sort").Tables[0];
+            DataTable dt = new JaltaNex.BLL.stage().GetList("isDel=1 and ssCompet='Wisdom'"+ orgFilter+ " order by ssOrganization,sort").Tables[0];
             dt.Columns.Add("group_name", typeof(string));
             foreach (DataRow dr in dt.Rows)
             {
-                DataTable OrgName = new JaltaNex.BLL.library().GetLibOrgName("OrgId='" + EscapeSql(dr["ssOrganization"].ToString()) + "' and Status=0");
-                dr["group_name"] = OrgName.Rows.Count > 0 ? OrgName.Rows[0]["OrgName"].ToString() : "未知";
+                DataTable orgTable = new JaltaNex.BLL.library().GetLibOrgName("OrgId='" + EscapeSql(dr["ssOrganization"].ToString()) + "' and Status=0");
+                dr["group_name"] = orgTable.Rows.Count > 0 ? orgTable.Rows[0]["OrgName"].ToString() : "未知";
             }
             Response.ContentType = "text/json";
             return dt.ToJson();
